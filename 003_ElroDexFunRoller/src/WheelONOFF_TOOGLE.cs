@@ -1,0 +1,78 @@
+using UnityEngine;
+using UnityEngine.Serialization;
+using UnityEngine.UI;
+
+namespace ElroDex.FunRoller
+{
+    public class WheelONOFF_TOOGLE : MonoBehaviour
+    {
+        [SerializeField]
+        private bool startOn = true;
+
+        /// <summary>
+        /// FormerlySerializedAs keeps references assigned under the old field names in scenes and
+        /// prefabs; removing it would silently drop those editor links.
+        /// </summary>
+        [SerializeField]
+        [FormerlySerializedAs("OFF")]
+        private GameObject _oFF;
+        [SerializeField]
+        [FormerlySerializedAs("ON")]
+        private GameObject _oN;
+        [SerializeField]
+        [FormerlySerializedAs("toggleButton")]
+        private Button _toggleButton;
+        [SerializeField]
+        [FormerlySerializedAs("funRollerManager")]
+        private FunRollerManager _funRollerManager;
+
+        private bool isONActive;
+
+        private void Start()
+        {
+            if (_funRollerManager == null)
+            {
+                _funRollerManager = FindAnyObjectByType<FunRollerManager>();
+            }
+
+            // Start copies the editor value once; changing startOn later at runtime has no effect.
+            isONActive = startOn;
+
+            // Applied before the listener is attached so the graphics and manager match startOn
+            // before any click.
+            ApplyState();
+
+            if (_toggleButton != null)
+            {
+                _toggleButton.onClick.AddListener(ToggleObjects);
+            }
+        }
+
+        private void ToggleObjects()
+        {
+            isONActive = !isONActive;
+            ApplyState();
+        }
+
+        /// <summary>
+        /// Null checks let either graphic or the manager be left unassigned.
+        /// </summary>
+        private void ApplyState()
+        {
+            if (_oFF != null)
+            {
+                _oFF.SetActive(!isONActive);
+            }
+
+            if (_oN != null)
+            {
+                _oN.SetActive(isONActive);
+            }
+
+            if (_funRollerManager != null)
+            {
+                _funRollerManager.SetWheelZoomEnabled(isONActive);
+            }
+        }
+    }
+}
