@@ -127,8 +127,8 @@ namespace ElroDex.FunRoller
             new[] { "1", "4", "7", "10", "13", "16", "19", "22", "25", "28", "31", "34" }
         };
 
-        private static readonly string[] RedNumbers = { "1", "3", "5", "7", "9", "12", "14", "15", "16", "18", "19", "21", "23", "25", "27", "30", "32", "34", "36" };
-        private static readonly string[] BlackNumbers = { "2", "4", "6", "8", "10", "11", "13", "17", "20", "22", "24", "26", "28", "29", "31", "33", "35" };
+        private static readonly string[] RedNumbers = { "1", "3", "5", "7", "9", "12", "14", "16", "18", "19", "21", "23", "25", "27", "30", "32", "34", "36" };
+        private static readonly string[] BlackNumbers = { "2", "4", "6", "8", "10", "11", "13", "15", "17", "20", "22", "24", "26", "28", "29", "31", "33", "35" };
 
         /// <summary>
         /// Cumulative stake cap per bet spot this round, taken from the assigned betting config,
