@@ -77,6 +77,8 @@ namespace ElroDex.Player
                 target = target.transform.parent != null ? target.transform.parent.gameObject : null;
             if (target == null) return path + " is not clickable";
 
+            GameObject cover = CoveredBy(target);
+            if (cover != null) return path + " is covered by " + PathOf(cover);
             Selectable selectable = target.GetComponent<Selectable>();
             if (selectable != null && !selectable.IsInteractable()) return path + " is not interactable";
 
@@ -126,6 +128,9 @@ namespace ElroDex.Player
 
         private static void Describe(GameObject go, string path, StringBuilder sb)
         {
+            // Scaled to nothing (a popup before it opens or after it closes) shows nothing.
+            Vector3 scale = go.transform.localScale;
+            if (Mathf.Approximately(scale.x, 0f) || Mathf.Approximately(scale.y, 0f)) return;
             InputField input = go.GetComponent<InputField>();
             Button button = go.GetComponent<Button>();
 
@@ -176,6 +181,9 @@ namespace ElroDex.Player
             }
 
             List<Transform> children = Children(go);
+            // An opaque full-screen panel hides the siblings drawn before it.
+            int lastCover = children.FindLastIndex(IsCover);
+            if (lastCover > 0) children = children.Skip(lastCover).ToList();
             List<Transform> buttons = children.Where(c => c.GetComponent<Button>() != null).ToList();
             bool collapse = buttons.Count > 12;
             if (collapse)
@@ -206,6 +214,38 @@ namespace ElroDex.Player
                 }
                 Describe(child.gameObject, childPath, sb);
             }
+        }
+
+        /// <summary>
+        /// The opaque full-screen panel drawn above GO, if any (as the login page covers the landing
+        /// screen); a tap there lands on it.
+        /// </summary>
+        public static GameObject CoveredBy(GameObject go)
+        {
+            for (Transform t = go.transform; t.parent != null; t = t.parent)
+                for (int i = t.GetSiblingIndex() + 1; i < t.parent.childCount; i++)
+                    if (IsCover(t.parent.GetChild(i))) return t.parent.GetChild(i).gameObject;
+            return null;
+        }
+
+        private static bool IsCover(Transform t)
+        {
+            if (!t.gameObject.activeInHierarchy) return false;
+            Image image = t.GetComponent<Image>();
+            if (image == null || !image.enabled || image.color.a < 0.99f) return false;
+            if (Mathf.Approximately(t.localScale.x, 0f) || Mathf.Approximately(t.localScale.y, 0f)) return false;
+            RectTransform rect = t as RectTransform;
+            RectTransform screen = t.root as RectTransform;
+            return rect != null && screen != null
+                && rect.rect.width >= screen.rect.width - 1f && rect.rect.height >= screen.rect.height - 1f;
+        }
+
+        public static string PathOf(GameObject go)
+        {
+            string path = go.name;
+            for (Transform t = go.transform.parent; t != null; t = t.parent)
+                path = t.name + "/" + path;
+            return path;
         }
 
         private static List<Transform> Children(GameObject go)
@@ -248,7 +288,7 @@ namespace ElroDex.Player
             {
                 if (child.GetComponent<Button>() != null) continue;
                 string own = OwnText(child.gameObject);
-                if (!string.IsNullOrEmpty(own)) list.Add(child.name + ":" + own);
+                if (!string.IsNullOrEmpty(own)) list.Add(child.name == "Text" || child.name == "Label" ? own : child.name + ":" + own);
                 list.AddRange(TextLabels(child.gameObject));
             }
             return list;
@@ -269,7 +309,7 @@ namespace ElroDex.Player
                 if (image.sprite != null && image.sprite.name != "Button" && image.sprite.name != "Cell")
                     sb.Append(" sprite=").Append(image.sprite.name);
                 Color c = image.color;
-                if (c.r < 0.99f || c.g < 0.99f || c.b < 0.99f)
+                if (c.a > 0.01f && (c.r < 0.99f || c.g < 0.99f || c.b < 0.99f))
                     sb.Append(" color=#").Append(Hex(c.r)).Append(Hex(c.g)).Append(Hex(c.b));
             }
             Outline outline = go.GetComponent<Outline>();

@@ -154,7 +154,7 @@ namespace ElroDex.Tests
             Click("Canvas/Game/TopBar/ExitButton");
             Assert.Equal("Are you sure you want to exit the game?", Text("Canvas/QuitPopup(Clone)/Panel/Message"));
             Click("Canvas/QuitPopup(Clone)/Panel/YesButton");
-            WaitFor(() => Shown("Canvas/Home/PlayButton"), "the dashboard after exit");
+            WaitFor(() => Shown("Canvas/Home/PlayButton") && !Shown("Canvas/Loading"), "the dashboard after exit");
 
             const string popup = "Canvas/Home/QuitPopup(Clone)";
             Click("Canvas/Home/LogoutButton");

@@ -163,7 +163,8 @@ namespace ElroDex.Tests
 
         protected static void WaitFor(Func<bool> condition, string what, float seconds = 10f)
         {
-            Assert.True(EngineHost.RunUntil(condition, seconds), "timed out waiting for " + what);
+            Assert.True(EngineHost.RunUntil(condition, seconds), "timed out waiting for " + what
+                + "; toasts: " + string.Join(" | ", EngineHost.Toasts.TakeLast(5)));
         }
 
         protected static GameObject Find(string path)

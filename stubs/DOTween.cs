@@ -96,7 +96,6 @@ namespace DG.Tweening
 
         internal override void Goto(float t)
         {
-            started = true;
             foreach (var (at, tween) in items)
             {
                 if (t < at || tween.completed || tween.TargetDestroyed) continue;

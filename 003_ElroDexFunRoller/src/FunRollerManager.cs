@@ -56,6 +56,8 @@ namespace ElroDex.FunRoller
         private int _submittedStake;
         private string _currentPhase = string.Empty;
         private bool _isRoundResultShown;
+        private bool _isWheelSpinning;
+        private string _deferredWinningNumber;
         private bool _isWheelZoomEnabled = true;
         private bool _isWheelShowing;
         private CancellationTokenSource _spinCts;
@@ -280,6 +282,7 @@ namespace ElroDex.FunRoller
             if (_wheelResultText != null)
                 _wheelResultText.text = string.Empty;
 
+            _isWheelSpinning = true;
             SetWheelSpinning(true);
             if (SoundManager.instance != null)
                 SoundManager.instance.PlaySpinner();
@@ -297,6 +300,14 @@ namespace ElroDex.FunRoller
             StopWheel();
             if (_wheelResultText != null)
                 _wheelResultText.text = winningNumber;
+
+            // A result that came in while the wheel was turning is shown now.
+            if (_deferredWinningNumber != null)
+            {
+                string deferred = _deferredWinningNumber;
+                _deferredWinningNumber = null;
+                ShowRoundResult(deferred);
+            }
         }
 
         private void CancelSpin()
@@ -313,6 +324,7 @@ namespace ElroDex.FunRoller
 
         private void StopWheel()
         {
+            _isWheelSpinning = false;
             SetWheelSpinning(false);
             if (SoundManager.instance != null)
                 SoundManager.instance.StopSpinner();
@@ -329,13 +341,25 @@ namespace ElroDex.FunRoller
 
         /// <summary>
         /// roundResult and roundCompleted both land here for one round; the sound and the
-        /// previous-bet snapshot are taken once.
+        /// previous-bet snapshot are taken once. The server may send the result as the spin
+        /// starts, so while the wheel turns it waits for the spin's end.
         /// </summary>
         public void HandleRoundResult(string winningNumber, string winningColor)
         {
             if (string.IsNullOrWhiteSpace(winningNumber) || _isRoundResultShown) return;
             _isRoundResultShown = true;
 
+            if (_isWheelSpinning)
+            {
+                _deferredWinningNumber = winningNumber;
+                return;
+            }
+
+            ShowRoundResult(winningNumber);
+        }
+
+        private void ShowRoundResult(string winningNumber)
+        {
             if (_wheelResultText != null)
                 _wheelResultText.text = winningNumber;
 
@@ -362,6 +386,7 @@ namespace ElroDex.FunRoller
             if (_wheelResultText != null)
                 _wheelResultText.text = string.Empty;
             _isRoundResultShown = false;
+            _deferredWinningNumber = null;
 
             if (SoundManager.instance != null)
                 SoundManager.instance.PlayNewRound();
