@@ -20,16 +20,5 @@ namespace ElroDex.Tests
             }
             throw new MissingFieldException(target.GetType().Name, field);
         }
-
-        /// <summary>Reads a private field to observe state no screen shows (last resort).</summary>
-        public static T Get<T>(object target, string field)
-        {
-            for (Type t = target.GetType(); t != null; t = t.BaseType)
-            {
-                FieldInfo f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (f != null) return (T)f.GetValue(target);
-            }
-            throw new MissingFieldException(target.GetType().Name, field);
-        }
     }
 }

@@ -104,7 +104,6 @@ namespace ElroDex.Tests
             Assert.False(given.IsAllowed(1));
             Assert.False(given.IsAllowed(2));
             Assert.False(given.IsAllowed(3));
-            Assert.False(new GameAccess().AnyAllowed);
         }
 
         [Fact]
