@@ -108,7 +108,7 @@ namespace ElroDex.Tests
                 GameObject sphere = new GameObject("Sphere");
                 sphere.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard"));
                 SphereBallRotate rotate = sphere.AddComponent<SphereBallRotate>();
-                Inspector.Set(rotate, "_ballTextures", new[] { new Texture2D(2, 2) { name = "Ball0" },
+                ElroDex.Player.Scenes.Set(rotate, "_ballTextures", new[] { new Texture2D(2, 2) { name = "Ball0" },
                     new Texture2D(2, 2) { name = "Ball1" }, new Texture2D(2, 2) { name = "Ball2" } });
             });
             EngineHost.LoadScene("Ball");

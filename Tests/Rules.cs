@@ -80,7 +80,7 @@ namespace ElroDex.Tests
         {
             GameModeConfig config = ScriptableObject.CreateInstance<GameModeConfig>();
             var lucky = new GameModeSettings();
-            Inspector.Set(config, "modes", new[] { lucky, null });
+            ElroDex.Player.Scenes.Set(config, "modes", new[] { lucky, null });
 
             Assert.True(config.TryGet(0, out GameModeSettings settings));
             Assert.Same(lucky, settings);
@@ -151,7 +151,7 @@ namespace ElroDex.Tests
                 slots.Add(slot.AddComponent<TextMeshProUGUI>());
             }
             JalveLinUIManager ui = new GameObject("UI").AddComponent<JalveLinUIManager>();
-            Inspector.Set(ui, "_lastWinRounds", slots);
+            ElroDex.Player.Scenes.Set(ui, "_lastWinRounds", slots);
 
             ui.UpdateLastWinRounds(new[] { 0, 0, 4, 12, 0, 7, 3, 8 });
             Assert.Equal(new[] { "4", "0", "7", "3" }, slots.ConvertAll(t => t.text));
