@@ -21,10 +21,6 @@ namespace ElroDex.Core
 
         public int MaxBetPerNumber => maxBetPerNumber;
         public int MaxBetPerSpot => maxBetPerSpot;
-
-        /// <summary>
-        /// A null array from serialization counts as no chips rather than throwing.
-        /// </summary>
-        public int[] ChipDenominations => chipDenominations ?? new int[0];
+        public int[] ChipDenominations => chipDenominations;
     }
 }

@@ -37,7 +37,7 @@ namespace ElroDex.Core
         public GameObject InternetAlertPopup;
 
         /// <summary>
-        /// Never null after Awake; a logged-out state holds an empty token.
+        /// A logged-out state holds an empty token.
         /// </summary>
         public LoginData LoginData { get; private set; } = new LoginData();
 
@@ -46,17 +46,14 @@ namespace ElroDex.Core
         /// </summary>
         public string SavedLoginJson => PlayerPrefs.GetString(LoginDataKey, string.Empty);
 
-        private GameAccess gameAccess;
-
         /// <summary>
         /// Every game is allowed until a login or profile reply says otherwise.
         /// </summary>
-        public GameAccess GameAccess => gameAccess ?? (gameAccess = GameAccess.AllAllowed());
+        public GameAccess GameAccess { get; private set; } = GameAccess.AllAllowed();
 
         // Socket.IO callbacks run off the main thread, so their work is queued for Update.
         private readonly ConcurrentQueue<Action> mainThreadActions = new ConcurrentQueue<Action>();
         private SocketIOUnity globalSocket;
-        private string globalSocketToken;
 
         void Awake()
         {
@@ -72,33 +69,21 @@ namespace ElroDex.Core
             string json = SavedLoginJson;
             if (!string.IsNullOrEmpty(json))
             {
-                LoginData = JsonUtility.FromJson<LoginData>(json) ?? new LoginData();
+                LoginData = JsonUtility.FromJson<LoginData>(json);
             }
-
-#if UNITY_STANDALONE_WIN && !UNITY_EDITOR
-            ApplyWindowsStartupWindowMode();
-#endif
         }
 
         private void Update()
         {
             while (mainThreadActions.TryDequeue(out var action))
             {
-                action?.Invoke();
+                action();
             }
         }
 
         private void OnDestroy()
         {
-            // A destroyed duplicate leaves the live instance and its socket alone.
-            if (instance != this) return;
             DisconnectGlobalSocket();
-            instance = null;
-        }
-
-        private void OnApplicationQuit()
-        {
-            if (instance == this) DisconnectGlobalSocket();
         }
 
         [RuntimeInitializeOnLoadMethod(RuntimeInitializeLoadType.SubsystemRegistration)]
@@ -114,7 +99,6 @@ namespace ElroDex.Core
             LoginData = new LoginData { email = email, token = token };
             PlayerPrefs.SetString(LoginDataKey, JsonUtility.ToJson(LoginData));
             PlayerPrefs.Save();
-            GameLog.Log("Login saved for " + email);
         }
 
         public void ClearLoginData()
@@ -122,14 +106,13 @@ namespace ElroDex.Core
             LoginData = new LoginData();
             PlayerPrefs.DeleteKey(LoginDataKey);
             PlayerPrefs.Save();
-            GameLog.Log("Login cleared");
         }
 
-        private bool HasSession => LoginData != null && !string.IsNullOrEmpty(LoginData.token);
+        private bool HasSession => !string.IsNullOrEmpty(LoginData.token);
 
         public void SetGameAccess(GameAccess access)
         {
-            gameAccess = access ?? GameAccess.AllAllowed();
+            GameAccess = access;
         }
 
         public bool IsInternetAvailable()
@@ -143,7 +126,7 @@ namespace ElroDex.Core
         /// </summary>
         public bool CheckSessionExpired(UnityWebRequest request)
         {
-            if (request == null || request.responseCode != 401) return false;
+            if (request.responseCode != 401) return false;
 
             // Several requests can fail together; only the first one ends the session.
             if (HasSession)
@@ -157,7 +140,7 @@ namespace ElroDex.Core
         public void HandleForceLogout(ForceLogoutData data)
         {
             // Every open socket of this account gets the event; only the first one acts.
-            if (data == null || !data.forceLogout || !HasSession) return;
+            if (!HasSession) return;
 
             EndSession("Forced logout: the account logged in on another device",
                 "You have been logged out because your account was used on another device.");
@@ -190,17 +173,13 @@ namespace ElroDex.Core
         // ----- Global socket ------------------------------------------------------------
 
         /// <summary>
-        /// One connection per login, with the token in the handshake auth. A socket already open
-        /// for the same token is kept, so restoring the session on each Dash load does not stack
-        /// connections.
+        /// One connection per login, with the token in the handshake auth. Every session end
+        /// disconnects it, so a socket still open belongs to this login and is kept (DashManager
+        /// asks again on each Dash load).
         /// </summary>
         public async void ConnectGlobalSocket()
         {
-            string token = LoginData != null ? LoginData.token : null;
-            if (string.IsNullOrEmpty(token)) return;
-            if (globalSocket != null && globalSocketToken == token) return;
-
-            DisconnectGlobalSocket();
+            if (globalSocket != null) return;
 
             var socket = new SocketIOUnity(new Uri(URL), new SocketIOOptions
             {
@@ -210,20 +189,10 @@ namespace ElroDex.Core
                 ReconnectionDelay = 2000,
                 Auth = new Dictionary<string, object>
                 {
-                    { "token", token }
+                    { "token", LoginData.token }
                 }
             });
             socket.JsonSerializer = new NewtonsoftJsonSerializer();
-
-            socket.OnConnected += (sender, e) =>
-            {
-                Debug.Log("[GS] Global socket connected.");
-            };
-
-            socket.OnDisconnected += (sender, e) =>
-            {
-                Debug.Log($"[GS] Global socket disconnected: {e}");
-            };
 
             socket.OnError += (sender, e) =>
             {
@@ -235,8 +204,8 @@ namespace ElroDex.Core
                 try
                 {
                     var data = response.GetValue<ForceLogoutData>(0);
-                    if (data == null || !data.forceLogout) return;
-                    mainThreadActions.Enqueue(() => HandleForceLogout(data));
+                    if (data.forceLogout)
+                        mainThreadActions.Enqueue(() => HandleForceLogout(data));
                 }
                 catch (Exception e)
                 {
@@ -245,7 +214,6 @@ namespace ElroDex.Core
             });
 
             globalSocket = socket;
-            globalSocketToken = token;
 
             try
             {
@@ -257,11 +225,13 @@ namespace ElroDex.Core
             }
         }
 
+        /// <summary>
+        /// Any exception is swallowed so teardown never throws.
+        /// </summary>
         public async void DisconnectGlobalSocket()
         {
             var socket = globalSocket;
             globalSocket = null;
-            globalSocketToken = null;
             if (socket == null) return;
 
             try
@@ -277,7 +247,7 @@ namespace ElroDex.Core
         // ----- Window -------------------------------------------------------------------
 
         /// <summary>
-        /// The windowed mode the Windows build starts in.
+        /// The windowed mode JalveLinManager's fallback shows.
         /// </summary>
         public void ApplyWindowsStartupWindowMode()
         {

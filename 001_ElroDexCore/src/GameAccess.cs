@@ -15,9 +15,6 @@ namespace ElroDex.Core
 
         public bool AnyAllowed => lt || lt1 || ro;
 
-        /// <summary>
-        /// An unknown mode is not allowed.
-        /// </summary>
         public bool IsAllowed(int mode)
         {
             switch (mode)
@@ -40,11 +37,7 @@ namespace ElroDex.Core
         /// </summary>
         public static GameAccess FromJson(string rawJson, GameAccess parsed)
         {
-            if (parsed == null || string.IsNullOrEmpty(rawJson) || !rawJson.Contains("\"gameAccess\""))
-            {
-                return AllAllowed();
-            }
-            return parsed;
+            return parsed != null && rawJson.Contains("\"gameAccess\"") ? parsed : AllAllowed();
         }
     }
 }

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Threading;
 using ElroDex.Core;
 using ElroDex.Interfaces;
 using ElroDex.JalveLin;
@@ -19,7 +18,7 @@ namespace ElroDex.FunRoller
     /// </summary>
     public class FunRollerManager : MonoBehaviour, ITakeButtonState
     {
-        [Header("Managers (Auto-detected if null)")]
+        [Header("Managers")]
         [SerializeField] private FunRollerTableManager _tableManager;
         [SerializeField] private FunRollerApiManager _apiManager;
 
@@ -46,21 +45,18 @@ namespace ElroDex.FunRoller
         public static FunRollerManager instance;
 
         private long _serverTotalCoins;
-        private long _currentTotalCoins;
         private long _currentPendingWinningCoins;
         private bool _isClaimInProgress;
-        private bool _isSubmittingBet;
 
         // Stake the server has already taken this round. The table's total also holds it, so only
         // the rest is still to come off the server balance.
         private int _submittedStake;
-        private string _currentPhase = string.Empty;
-        private bool _isRoundResultShown;
+
+        // The round's result (roundResult and roundCompleted both bring it); null until it comes.
+        private string _roundResult;
         private bool _isWheelSpinning;
-        private string _deferredWinningNumber;
-        private bool _isWheelZoomEnabled = true;
         private bool _isWheelShowing;
-        private CancellationTokenSource _spinCts;
+        private bool _isWheelZoomEnabled;
 
         public long PendingWinningCoins => _currentPendingWinningCoins;
         public bool IsClaimInProgress => _isClaimInProgress;
@@ -77,45 +73,24 @@ namespace ElroDex.FunRoller
 
         private void Start()
         {
-            if (_tableManager == null)
-                _tableManager = FindAnyObjectByType<FunRollerTableManager>();
-            if (_apiManager == null)
-                _apiManager = FindAnyObjectByType<FunRollerApiManager>();
-
             // Nobody else listens to these two table events: submissions go to the REST manager
             // and every total change redraws the balance.
-            if (_tableManager != null)
-            {
-                _tableManager.OnBetSubmissionRequested += OnBetSubmissionRequested;
-                _tableManager.OnTotalBetChanged += OnTotalBetChanged;
-            }
+            _tableManager.OnBetSubmissionRequested += (betJson, isPrevious) => _apiManager.SubmitBetJson(betJson);
+            _tableManager.OnTotalBetChanged += totalBet => RefreshDisplayedCoins();
 
-            if (_takeButton != null)
-            {
-                _takeButton.onClick.AddListener(OnTakeClicked);
-                // Take starts hidden. Later balance refreshes decide whether it appears.
-                _takeButton.gameObject.SetActive(false);
-            }
-
-            if (_exitButton != null)
-                _exitButton.onClick.AddListener(OnExitClicked);
-
-            UpdateLastWinners(null);
+            _takeButton.onClick.AddListener(OnTakeClicked);
+            // Take starts hidden. Later balance refreshes decide whether it appears.
+            _takeButton.gameObject.SetActive(false);
+            _exitButton.onClick.AddListener(OnExitClicked);
 
             GetProfileFromServer();
-            if (_apiManager != null)
-                _apiManager.CallWinningBalanceAPI();
+            _apiManager.CallWinningBalanceAPI();
         }
 
         private void OnDestroy()
         {
-            if (_tableManager != null)
-            {
-                _tableManager.OnBetSubmissionRequested -= OnBetSubmissionRequested;
-                _tableManager.OnTotalBetChanged -= OnTotalBetChanged;
-            }
-
-            CancelSpin();
+            // The spinner loops on the persistent SoundManager, so leaving mid-spin stops it here.
+            SoundManager.instance.StopSpinner();
         }
 
         /// <summary>
@@ -134,42 +109,20 @@ namespace ElroDex.FunRoller
 
         public void UpdateServerTimer(int timeLeft, string phase)
         {
-            if (_timerValueText == null) return;
-
             // Example: 75 seconds shows as 01:15.
-            int seconds = Mathf.Max(0, timeLeft);
-            _timerValueText.text = $"{seconds / 60:00}:{seconds % 60:00}";
+            _timerValueText.text = $"{timeLeft / 60:00}:{timeLeft % 60:00}";
         }
 
         /// <summary>
-        /// Betting is open only in the bidding phase. Bets still pending when autosubmit starts are
-        /// sent once, on entering that phase, so a repeated autosubmit (after a reconnect) does not
-        /// send them again.
+        /// Betting is open only in the bidding phase; bets still pending when autosubmit starts
+        /// are sent for the player.
         /// </summary>
         public void ApplyPhase(string phase, int duration)
         {
-            string previousPhase = _currentPhase;
-            _currentPhase = phase ?? string.Empty;
+            _tableManager.SetBettingInteractable(phase == "bidding");
 
-            if (_tableManager == null) return;
-
-            _tableManager.SetBettingInteractable(IsPhase(_currentPhase, "bidding"));
-
-            if (IsPhase(_currentPhase, "autosubmit") && !IsPhase(previousPhase, "autosubmit"))
-                AutoSubmitPendingBets();
-        }
-
-        private void AutoSubmitPendingBets()
-        {
-            if (_tableManager == null || _apiManager == null || !_tableManager.HasBets) return;
-
-            Debug.Log("[FunRollerManager] Autosubmit: sending pending table bets.");
-            _apiManager.SubmitBetJson(_tableManager.GetCurrentBetJson(), true);
-        }
-
-        private static bool IsPhase(string phase, string name)
-        {
-            return string.Equals(phase, name, StringComparison.OrdinalIgnoreCase);
+            if (phase == "autosubmit" && _tableManager.HasBets)
+                _apiManager.SubmitBetJson(_tableManager.GetCurrentBetJson(), true);
         }
 
         // -----------------------------------------------------------------------
@@ -177,53 +130,25 @@ namespace ElroDex.FunRoller
         // -----------------------------------------------------------------------
 
         /// <summary>
-        /// A repeat of the previous round arrives already confirmed by the table; it is sent like a
-        /// manual submit.
-        /// </summary>
-        private void OnBetSubmissionRequested(string betJson, bool isPrevious)
-        {
-            if (_apiManager != null)
-                _apiManager.SubmitBetJson(betJson);
-        }
-
-        private void OnTotalBetChanged(int totalBet)
-        {
-            RefreshDisplayedCoins();
-        }
-
-        /// <summary>
         /// Manual submits show the loading overlay until the server answers.
         /// </summary>
         public void SetSubmittingBet(bool submitting)
         {
-            if (_isSubmittingBet == submitting) return;
-
-            _isSubmittingBet = submitting;
-            if (submitting)
-                ShowLoading();
-            else
-                HideLoading();
+            _loadingPage.SetActive(submitting);
         }
 
-        /// <summary>
-        /// The message is the REST reply body or the socket's plain text; the toast shows its
-        /// "message" field when there is one.
-        /// </summary>
         public void OnBetSubmitSucceeded(string message, bool isAutoSubmit = false)
         {
-            SetSubmittingBet(false);
+            if (!isAutoSubmit)
+                SetSubmittingBet(false);
 
-            if (_tableManager != null)
-            {
-                // The server has taken the stake still pending here: it comes off the server
-                // balance now, and the profile refresh below brings the server's own figure.
-                _serverTotalCoins -= GetPendingStake();
-                _tableManager.ConfirmSubmittedBets();
-                _submittedStake = _tableManager.GetTotalBetAmount();
-                _tableManager.NotifyBetSubmitSuccess(ReadServerMessage(message));
-            }
+            // The server has taken the stake still pending here: it comes off the server balance
+            // now, and the profile refresh below brings the server's own figure.
+            _serverTotalCoins -= GetPendingStake();
+            _submittedStake = _tableManager.GetTotalBetAmount();
+            _tableManager.ConfirmSubmittedBets();
+            _tableManager.NotifyBetSubmitSuccess(ReadServerMessage(message));
 
-            RefreshDisplayedCoins();
             GetProfileFromServer();
         }
 
@@ -233,25 +158,20 @@ namespace ElroDex.FunRoller
         /// </summary>
         public void OnBetSubmitFailed(string message, bool isAutoSubmit = false)
         {
-            SetSubmittingBet(false);
+            if (isAutoSubmit) return;
 
-            if (!isAutoSubmit && _tableManager != null)
-                _tableManager.NotifyBetSubmitFailed(ReadServerMessage(message));
+            SetSubmittingBet(false);
+            _tableManager.NotifyBetSubmitFailed(ReadServerMessage(message));
         }
 
+        /// <summary>
+        /// The message is a REST reply body (JSON) or plain text. A body without a message gives
+        /// null, so the table shows its own default text.
+        /// </summary>
         private static string ReadServerMessage(string text)
         {
-            if (string.IsNullOrWhiteSpace(text)) return null;
-            if (!text.TrimStart().StartsWith("{")) return text;
-
-            // A JSON body without a message gives null, so the table shows its own default text.
-            try
-            {
-                ServerMessage reply = JsonUtility.FromJson<ServerMessage>(text);
-                if (!string.IsNullOrWhiteSpace(reply?.message)) return reply.message;
-            }
-            catch { /* fall back to the table's default text */ }
-            return null;
+            if (string.IsNullOrEmpty(text) || text[0] != '{') return text;
+            return JsonUtility.FromJson<ServerMessage>(text).message;
         }
 
         [Serializable]
@@ -266,149 +186,90 @@ namespace ElroDex.FunRoller
 
         public void HandleSocketPlaySpin(string winningNumber, int duration)
         {
-            CancelSpin();
-            _spinCts = CancellationTokenSource.CreateLinkedTokenSource(destroyCancellationToken);
-            _ = SpinWheel(winningNumber, duration, _spinCts.Token);
+            _ = SpinWheel(winningNumber, duration);
         }
 
         /// <summary>
-        /// Spins for the server's duration, then shows the winning number. The zoomed view stays up
-        /// with the result until the next round.
+        /// Spins for the server's duration, then shows the winning number and a result that came in
+        /// meanwhile. The zoomed view stays up with the result until the next round.
         /// </summary>
-        private async Awaitable SpinWheel(string winningNumber, int duration, CancellationToken token)
+        private async Awaitable SpinWheel(string winningNumber, int duration)
         {
             _isWheelShowing = true;
             ApplyWheelZoomView();
-            if (_wheelResultText != null)
-                _wheelResultText.text = string.Empty;
-
-            _isWheelSpinning = true;
             SetWheelSpinning(true);
-            if (SoundManager.instance != null)
-                SoundManager.instance.PlaySpinner();
 
             try
             {
-                if (duration > 0)
-                    await Awaitable.WaitForSecondsAsync(duration, token);
+                await Awaitable.WaitForSecondsAsync(duration, destroyCancellationToken);
             }
             catch (OperationCanceledException)
             {
                 return;
             }
 
-            StopWheel();
-            if (_wheelResultText != null)
-                _wheelResultText.text = winningNumber;
+            // A new round has stopped the wheel already.
+            if (!_isWheelSpinning) return;
 
-            // A result that came in while the wheel was turning is shown now.
-            if (_deferredWinningNumber != null)
-            {
-                string deferred = _deferredWinningNumber;
-                _deferredWinningNumber = null;
-                ShowRoundResult(deferred);
-            }
-        }
-
-        private void CancelSpin()
-        {
-            CancellationTokenSource current = _spinCts;
-            _spinCts = null;
-            if (current == null) return;
-
-            try { current.Cancel(); }
-            catch (ObjectDisposedException) { }
-            current.Dispose();
-            StopWheel();
-        }
-
-        private void StopWheel()
-        {
-            _isWheelSpinning = false;
             SetWheelSpinning(false);
-            if (SoundManager.instance != null)
-                SoundManager.instance.StopSpinner();
+            _wheelResultText.text = winningNumber;
+            if (_roundResult != null)
+                ShowRoundResult();
         }
 
         private void SetWheelSpinning(bool spinning)
         {
+            _isWheelSpinning = spinning;
             foreach (FunRollerDiamondPixelSpin effect in _wheelSpinEffects)
-            {
-                if (effect != null)
-                    effect.SetSpinning(spinning);
-            }
+                effect.SetSpinning(spinning);
+
+            if (spinning)
+                SoundManager.instance.PlaySpinner();
+            else
+                SoundManager.instance.StopSpinner();
         }
 
         /// <summary>
-        /// roundResult and roundCompleted both land here for one round; the sound and the
-        /// previous-bet snapshot are taken once. The server may send the result as the spin
-        /// starts, so while the wheel turns it waits for the spin's end.
+        /// roundResult and roundCompleted both land here for one round; only the first counts.
+        /// While the wheel turns, the result waits for the spin's end.
         /// </summary>
         public void HandleRoundResult(string winningNumber, string winningColor)
         {
-            if (string.IsNullOrWhiteSpace(winningNumber) || _isRoundResultShown) return;
-            _isRoundResultShown = true;
+            if (_roundResult != null) return;
 
-            if (_isWheelSpinning)
-            {
-                _deferredWinningNumber = winningNumber;
-                return;
-            }
-
-            ShowRoundResult(winningNumber);
+            _roundResult = winningNumber;
+            if (!_isWheelSpinning)
+                ShowRoundResult();
         }
 
-        private void ShowRoundResult(string winningNumber)
+        private void ShowRoundResult()
         {
-            if (_wheelResultText != null)
-                _wheelResultText.text = winningNumber;
-
-            if (_tableManager == null) return;
-
-            _tableManager.HighlightWinningNumber(winningNumber);
-            bool isWin = _tableManager.BetCoversNumber(winningNumber);
+            _tableManager.HighlightWinningNumber(_roundResult);
+            bool isWin = _tableManager.BetCoversNumber(_roundResult);
             _tableManager.MarkRoundCompleteForPreviousBet();
 
-            if (SoundManager.instance != null)
-            {
-                if (isWin)
-                    SoundManager.instance.PlayRoundOverWithWin();
-                else
-                    SoundManager.instance.PlayRoundOverWithoutWin();
-            }
+            if (isWin)
+                SoundManager.instance.PlayRoundOverWithWin();
+            else
+                SoundManager.instance.PlayRoundOverWithoutWin();
         }
 
         public void HandleNewRound(FunRollerSocketManager.RoNewRoundData data)
         {
-            CancelSpin();
+            SetWheelSpinning(false);
             _isWheelShowing = false;
             ApplyWheelZoomView();
-            if (_wheelResultText != null)
-                _wheelResultText.text = string.Empty;
-            _isRoundResultShown = false;
-            _deferredWinningNumber = null;
-
-            if (SoundManager.instance != null)
-                SoundManager.instance.PlayNewRound();
+            _wheelResultText.text = string.Empty;
+            _roundResult = null;
+            SoundManager.instance.PlayNewRound();
 
             // Last round's bets were settled by the server, so the table starts empty.
             _submittedStake = 0;
-            _currentPhase = "bidding";
-            if (_tableManager != null)
-            {
-                _tableManager.ClearWinningNumberHighlight();
-                _tableManager.ResetTableSilently();
-                _tableManager.SetBettingInteractable(true);
-            }
+            _tableManager.ClearWinningNumberHighlight();
+            _tableManager.ResetTableSilently();
+            _tableManager.SetBettingInteractable(true);
 
-            RefreshDisplayedCoins();
-
-            if (data == null) return;
-
-            if (data.lastTenWinners != null)
-                UpdateLastWinners(data.lastTenWinners);
-            if (data.duration > 0)
-                UpdateServerTimer(data.duration, data.phase);
+            UpdateLastWinners(data.lastTenWinners);
         }
 
         /// <summary>
@@ -416,26 +277,21 @@ namespace ElroDex.FunRoller
         /// </summary>
         public void HandleLastTenWinners(FunRollerSocketManager.RoLastTenWinnersData payload)
         {
-            if (payload == null) return;
-
-            if (payload.lastTenWinners != null)
-                UpdateLastWinners(payload.lastTenWinners);
-
+            UpdateLastWinners(payload.lastTenWinners);
             ApplyPhase(payload.currentPhase, payload.duration);
             UpdateServerTimer(payload.timeLeft, payload.currentPhase);
         }
 
         /// <summary>
-        /// Slots beyond the number of winners are blanked; extra winners are not shown.
+        /// A missing list leaves the slots as they are. Slots beyond the number of winners are
+        /// blanked; extra winners are not shown.
         /// </summary>
         private void UpdateLastWinners(string[] winners)
         {
-            for (int i = 0; i < _lastWinRounds.Count; i++)
-            {
-                if (_lastWinRounds[i] == null) continue;
+            if (winners == null) return;
 
-                _lastWinRounds[i].text = winners != null && i < winners.Length ? winners[i] : string.Empty;
-            }
+            for (int i = 0; i < _lastWinRounds.Count; i++)
+                _lastWinRounds[i].text = i < winners.Length ? winners[i] : string.Empty;
         }
 
         // -----------------------------------------------------------------------
@@ -444,21 +300,15 @@ namespace ElroDex.FunRoller
 
         public void GetProfileFromServer()
         {
-            _ = GetProfileAsync();
+            _ = GetProfileAPI(GS.instance.LoginData.token);
         }
 
         /// <summary>
         /// Updates the total coin count from data.user.coins.
         /// </summary>
-        private async Awaitable GetProfileAsync()
+        private async Awaitable GetProfileAPI(string token)
         {
-            if (!GS.instance.IsInternetAvailable()) return;
-
-            string token = GS.instance.LoginData != null ? GS.instance.LoginData.token : string.Empty;
-            if (string.IsNullOrWhiteSpace(token)) return;
-
-            string url = (GS.instance.URL ?? string.Empty).TrimEnd('/') + "/api/users/profile";
-            using UnityWebRequest request = UnityWebRequest.Get(url);
+            using UnityWebRequest request = UnityWebRequest.Get(GS.instance.URL + "api/users/profile");
             request.SetRequestHeader("Authorization", "Bearer " + token);
 
             await request.SendWebRequest();
@@ -466,9 +316,7 @@ namespace ElroDex.FunRoller
 
             if (request.result == UnityWebRequest.Result.Success)
             {
-                ProfileResponse rep = JsonUtility.FromJson<ProfileResponse>(request.downloadHandler.text);
-                if (rep?.data?.user != null)
-                    UpdateTotalCoins(rep.data.user.coins);
+                UpdateTotalCoins(JsonUtility.FromJson<ProfileResponse>(request.downloadHandler.text).data.user.coins);
             }
             else
             {
@@ -479,8 +327,6 @@ namespace ElroDex.FunRoller
 
         public void HandleBalanceUpdate(FunRollerSocketManager.RoBalanceUpdateData data)
         {
-            if (data?.data == null) return;
-
             UpdateTotalCoins(data.data.coins);
             UpdateWinningCoins(data.data.pendingWinningCoins);
         }
@@ -505,23 +351,18 @@ namespace ElroDex.FunRoller
         /// </summary>
         private void RefreshDisplayedCoins()
         {
-            _currentTotalCoins = _serverTotalCoins - GetPendingStake();
-
-            if (_scoreValueText != null)
-                _scoreValueText.text = _currentTotalCoins.ToString();
+            _scoreValueText.text = (_serverTotalCoins - GetPendingStake()).ToString();
         }
 
         private int GetPendingStake()
         {
-            if (_tableManager == null) return 0;
-            return Mathf.Max(0, _tableManager.GetTotalBetAmount() - _submittedStake);
+            return _tableManager.GetTotalBetAmount() - _submittedStake;
         }
 
         private void UpdateWinningCoins(long coins)
         {
             _currentPendingWinningCoins = coins;
-            if (_winningCoinsText != null)
-                _winningCoinsText.text = JalveLinUIManager.FormatNumber(coins);
+            _winningCoinsText.text = JalveLinUIManager.FormatNumber(coins);
             RefreshTakeButtonState();
         }
 
@@ -536,8 +377,6 @@ namespace ElroDex.FunRoller
 
         private void RefreshTakeButtonState()
         {
-            if (_takeButton == null) return;
-
             var decision = TakeButtonRule.Evaluate(this);
             _takeButton.gameObject.SetActive(decision.IsVisible);
             _takeButton.interactable = decision.IsInteractable;
@@ -545,15 +384,7 @@ namespace ElroDex.FunRoller
 
         private void OnTakeClicked()
         {
-            if (_currentPendingWinningCoins <= 0 || _isClaimInProgress || _apiManager == null)
-            {
-                Debug.Log("[FunRollerManager] Take ignored - no pending winnings to claim.");
-                return;
-            }
-
-            if (SoundManager.instance != null)
-                SoundManager.instance.PlayTake();
-
+            SoundManager.instance.PlayTake();
             SetClaimInProgress(true);
             _apiManager.CallClaimWinnings();
         }
@@ -564,32 +395,24 @@ namespace ElroDex.FunRoller
 
         public void ShowLoading()
         {
-            if (_loadingPage != null)
-                _loadingPage.SetActive(true);
+            _loadingPage.SetActive(true);
         }
 
         public void HideLoading()
         {
-            if (_loadingPage != null)
-                _loadingPage.SetActive(false);
+            _loadingPage.SetActive(false);
         }
 
         /// <summary>
-        /// The phase comes back with the lastTenWinners reply the socket manager requests on every
-        /// connect.
+        /// Nothing to do here: the socket manager shows and hides the loading overlay, and the
+        /// phase comes back with the lastTenWinners reply it requests on every connect.
         /// </summary>
         public void HandleSocketConnected()
         {
-            Debug.Log("[FunRollerManager] Socket connected.");
         }
 
-        /// <summary>
-        /// No bets can reach the round while the socket is down.
-        /// </summary>
         public void HandleSocketDisconnected()
         {
-            if (_tableManager != null)
-                _tableManager.SetBettingInteractable(false);
         }
 
         /// <summary>
@@ -603,29 +426,18 @@ namespace ElroDex.FunRoller
 
         private void ApplyWheelZoomView()
         {
-            if (_wheelZoomView != null)
-                _wheelZoomView.SetActive(_isWheelZoomEnabled && _isWheelShowing);
+            _wheelZoomView.SetActive(_isWheelZoomEnabled && _isWheelShowing);
         }
 
+        /// <summary>
+        /// The quit popup opens on this screen's canvas; its exit flag takes the player back to
+        /// the dashboard.
+        /// </summary>
         private void OnExitClicked()
         {
-            if (SoundManager.instance != null)
-                SoundManager.instance.PlayClick();
-
-            var parentCanvas = transform;
-            if (_exitButton != null)
-            {
-                // The quit popup goes under the exit button's canvas when one exists, so it
-                // renders on the same canvas. Otherwise it uses this transform.
-                var canvas = _exitButton.GetComponentInParent<Canvas>();
-                if (canvas != null)
-                    parentCanvas = canvas.transform;
-            }
-
-            QuitPopup popup = Instantiate(GS.instance.QuitPopupPrefab, parentCanvas);
+            SoundManager.instance.PlayClick();
+            QuitPopup popup = Instantiate(GS.instance.QuitPopupPrefab, transform);
             popup.IsExit = true;
-            // Moved to the last sibling so it draws above the other children of that parent.
-            popup.transform.SetAsLastSibling();
         }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for Unity's Awaitable: an async return type (`async Awaitable M()`, `async Awaitable<T> M()`)
+// Stand-in for Unity's Awaitable: an async return type (`async Awaitable M()`)
 // whose waits (NextFrameAsync, WaitForSecondsAsync) complete on the frame loop, so continuations run there.
 using System;
 using System.Runtime.CompilerServices;
@@ -107,45 +107,6 @@ namespace UnityEngine
             float until = Time.time + seconds;
             return Wait(() => Time.time >= until, cancellationToken);
         }
-
-        /// <summary>Resumes at the end of the current frame.</summary>
-        public static Awaitable EndOfFrameAsync(CancellationToken cancellationToken = default)
-        {
-            var a = new Awaitable();
-            if (cancellationToken.IsCancellationRequested) { a.Cancel(); return a; }
-            Runtime.AddEndOfFrame(a.SetResult);
-            return a;
-        }
-
-        public static Awaitable FromAsyncOperation(AsyncOperation op, CancellationToken cancellationToken = default)
-        {
-            return Wait(() => op.isDone, cancellationToken);
-        }
-    }
-
-    [AsyncMethodBuilder(typeof(AwaitableAsyncMethodBuilder<>))]
-    public class Awaitable<T>
-    {
-        private readonly Awaitable _inner = new Awaitable();
-        private T _result;
-        internal IAsyncStateMachine stateMachine;
-
-        public bool IsCompleted => _inner.IsCompleted;
-        internal void SetResult(T value) { _result = value; _inner.SetResult(); }
-        internal void SetException(Exception e) { _inner.SetException(e); }
-        public void Cancel() { _inner.Cancel(); }
-
-        public Awaiter GetAwaiter() { return new Awaiter(this); }
-
-        public readonly struct Awaiter : ICriticalNotifyCompletion
-        {
-            private readonly Awaitable<T> _a;
-            internal Awaiter(Awaitable<T> a) { _a = a; }
-            public bool IsCompleted => _a.IsCompleted;
-            public void OnCompleted(Action continuation) { _a._inner.OnCompleted(continuation); }
-            public void UnsafeOnCompleted(Action continuation) { _a._inner.OnCompleted(continuation); }
-            public T GetResult() { _a._inner.GetResult(); return _a._result; }
-        }
     }
 
     /// <summary>Async method builder of `async Awaitable` methods: runs synchronously to the first await;
@@ -159,32 +120,6 @@ namespace UnityEngine
         public void Start<TStateMachine>(ref TStateMachine stateMachine) where TStateMachine : IAsyncStateMachine { stateMachine.MoveNext(); }
         public void SetStateMachine(IAsyncStateMachine stateMachine) { }
         public void SetResult() { _task.SetResult(); }
-        public void SetException(Exception exception) { _task.SetException(exception); }
-
-        public void AwaitOnCompleted<TAwaiter, TStateMachine>(ref TAwaiter awaiter, ref TStateMachine stateMachine)
-            where TAwaiter : INotifyCompletion where TStateMachine : IAsyncStateMachine
-        {
-            if (_task.stateMachine == null) _task.stateMachine = stateMachine;
-            awaiter.OnCompleted(_task.stateMachine.MoveNext);
-        }
-
-        public void AwaitUnsafeOnCompleted<TAwaiter, TStateMachine>(ref TAwaiter awaiter, ref TStateMachine stateMachine)
-            where TAwaiter : ICriticalNotifyCompletion where TStateMachine : IAsyncStateMachine
-        {
-            if (_task.stateMachine == null) _task.stateMachine = stateMachine;
-            awaiter.UnsafeOnCompleted(_task.stateMachine.MoveNext);
-        }
-    }
-
-    public struct AwaitableAsyncMethodBuilder<T>
-    {
-        private Awaitable<T> _task;
-
-        public static AwaitableAsyncMethodBuilder<T> Create() { return new AwaitableAsyncMethodBuilder<T> { _task = new Awaitable<T>() }; }
-        public Awaitable<T> Task => _task;
-        public void Start<TStateMachine>(ref TStateMachine stateMachine) where TStateMachine : IAsyncStateMachine { stateMachine.MoveNext(); }
-        public void SetStateMachine(IAsyncStateMachine stateMachine) { }
-        public void SetResult(T result) { _task.SetResult(result); }
         public void SetException(Exception exception) { _task.SetException(exception); }
 
         public void AwaitOnCompleted<TAwaiter, TStateMachine>(ref TAwaiter awaiter, ref TStateMachine stateMachine)

@@ -53,8 +53,6 @@ namespace UnityEngine
         /// <summary>One key press seen during the next frame (lower-case Input System control name: "enter", "escape", "f11", "0", "c"...).</summary>
         public static void PressKey(string name) { lock (_keyLock) _pendingKeys.Add(name.ToLowerInvariant()); }
         public static bool IsKeyDown(string name) { lock (_keyLock) return _frameKeys.Contains(name.ToLowerInvariant()); }
-        /// <summary>The keys pressed this frame (for InputAction bindings).</summary>
-        public static IEnumerable<string> KeysDown() { lock (_keyLock) return new List<string>(_frameKeys); }
 
         internal static void BeginFrameKeys()
         {
@@ -70,8 +68,6 @@ namespace UnityEngine
         public static bool Offline { get; set; }
         /// <summary>Set by Application.Quit(); the frame then sends OnApplicationQuit and destroys every object.</summary>
         public static bool QuitRequested { get; internal set; }
-        /// <summary>Application focus change: OnApplicationFocus(hasFocus) to the active behaviours.</summary>
-        public static void SetFocus(bool hasFocus) { Runtime.SendFocus(hasFocus); }
 
         // ---- toasts ----
         public static readonly List<string> Toasts = new List<string>();
@@ -112,18 +108,8 @@ namespace UnityEngine
         /// <summary>Live root objects: DontDestroyOnLoad ones first, then the scene's, creation order (templates excluded).</summary>
         public static IEnumerable<GameObject> Roots() { return Runtime.RootObjects(); }
 
-        /// <summary>A template (prefab) root: it and everything under it get no lifecycle calls, are not in any
-        /// scene (not found, not destroyed by scene loads); Instantiate makes live copies of it.</summary>
-        public static GameObject CreatePrefab(string name, params Type[] components)
-        {
-            var go = new GameObject(name);
-            Runtime.MarkPrefab(go);
-            if (components != null)
-                foreach (Type t in components) go.AddComponent(t);
-            return go;
-        }
-
-        /// <summary>Makes an existing (not yet woken) root a template, as CreatePrefab does.</summary>
+        /// <summary>Makes an existing (not yet woken) root a template (prefab): it and everything under it get no lifecycle
+        /// calls, are not in any scene (not found, not destroyed by scene loads); Instantiate makes live copies of it.</summary>
         public static void MarkPrefab(GameObject go) { Runtime.MarkPrefab(go); }
 
         /// <summary>Tests: destroys every object now, forgets the scenes loaded (the next LoadScene runs the

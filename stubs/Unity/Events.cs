@@ -1,4 +1,4 @@
-// Stand-in for Unity's UnityEngine.Events: UnityAction delegates and UnityEvent with runtime listeners
+// Stand-in for Unity's UnityEngine.Events: the UnityAction delegate and UnityEvent with runtime listeners
 // (AddListener) and host-only persistent listeners (the inspector wiring that Instantiate copies).
 using System;
 using System.Collections.Generic;
@@ -6,9 +6,6 @@ using System.Collections.Generic;
 namespace UnityEngine.Events
 {
     public delegate void UnityAction();
-    public delegate void UnityAction<T0>(T0 arg0);
-    public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
-    public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
 
     [Serializable]
     public abstract class UnityEventBase
@@ -17,7 +14,6 @@ namespace UnityEngine.Events
         internal readonly List<Delegate> runtime = new List<Delegate>();
 
         public void RemoveAllListeners() { runtime.Clear(); }
-        public int GetPersistentEventCount() { return persistent.Count; }
 
         /// <summary>A new event of the same type holding only the persistent listeners (what Instantiate copies).</summary>
         internal UnityEventBase ClonePersistent(Func<object, object> remap)
@@ -55,23 +51,5 @@ namespace UnityEngine.Events
         /// <summary>Host only: a listener wired as in the inspector; Instantiate copies it.</summary>
         public void AddPersistentListener(UnityAction call) { persistent.Add(call); }
         public void Invoke() { InvokeAll(d => ((UnityAction)d)()); }
-    }
-
-    [Serializable]
-    public class UnityEvent<T0> : UnityEventBase
-    {
-        public void AddListener(UnityAction<T0> call) { runtime.Add(call); }
-        public void RemoveListener(UnityAction<T0> call) { runtime.Remove(call); }
-        public void AddPersistentListener(UnityAction<T0> call) { persistent.Add(call); }
-        public void Invoke(T0 arg0) { InvokeAll(d => ((UnityAction<T0>)d)(arg0)); }
-    }
-
-    [Serializable]
-    public class UnityEvent<T0, T1> : UnityEventBase
-    {
-        public void AddListener(UnityAction<T0, T1> call) { runtime.Add(call); }
-        public void RemoveListener(UnityAction<T0, T1> call) { runtime.Remove(call); }
-        public void AddPersistentListener(UnityAction<T0, T1> call) { persistent.Add(call); }
-        public void Invoke(T0 arg0, T1 arg1) { InvokeAll(d => ((UnityAction<T0, T1>)d)(arg0, arg1)); }
     }
 }

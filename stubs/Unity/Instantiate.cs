@@ -46,8 +46,6 @@ namespace UnityEngine
         {
             var go = new GameObject(src.name);
             go.activeSelfValue = false;
-            go.tag = src.tag;
-            go.layer = src.layer;
             map[src] = go;
             if (src.transform is RectTransform) go.SetTransformForClone(new RectTransform());
             go.transform.CopyPoseFrom(src.transform);
@@ -88,7 +86,7 @@ namespace UnityEngine
                     bool stub = t.Assembly == StubAssembly;
                     foreach (FieldInfo fi in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                     {
-                        if (fi.IsInitOnly || fi.IsNotSerialized) continue;
+                        if (fi.IsInitOnly || fi.IsDefined(typeof(NonSerializedAttribute), false)) continue;
                         if (!stub && !fi.IsPublic && !fi.IsDefined(typeof(SerializeField), false) && !fi.IsDefined(typeof(SerializeReference), false)) continue;
                         if (!Serializable(fi.FieldType)) continue;
                         list.Add(fi);
@@ -105,8 +103,8 @@ namespace UnityEngine
             if (typeof(Delegate).IsAssignableFrom(t)) return false;
             if (t.IsArray) return t.GetArrayRank() == 1 && Serializable(t.GetElementType());
             if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return Serializable(t.GetGenericArguments()[0]);
-            if (t.IsValueType) return t.Namespace == "UnityEngine" || t.IsSerializable;
-            return t.IsSerializable && !t.IsAbstract && !t.IsInterface && !t.IsGenericType;
+            if (t.IsValueType) return t.Namespace == "UnityEngine" || t.IsDefined(typeof(SerializableAttribute), false);
+            return t.IsDefined(typeof(SerializableAttribute), false) && !t.IsAbstract && !t.IsInterface && !t.IsGenericType;
         }
 
         private static void CopyFields(object src, object dst, Dictionary<object, object> map)
@@ -153,7 +151,7 @@ namespace UnityEngine
         private static IEnumerable<FieldInfo> PlainFields(Type t)
         {
             return t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
-                .Where(fi => !fi.IsInitOnly && !fi.IsNotSerialized && (fi.IsPublic || fi.IsDefined(typeof(SerializeField), false) || t.Assembly == StubAssembly)
+                .Where(fi => !fi.IsInitOnly && !fi.IsDefined(typeof(NonSerializedAttribute), false) && (fi.IsPublic || fi.IsDefined(typeof(SerializeField), false) || t.Assembly == StubAssembly)
                              && Serializable(fi.FieldType));
         }
     }

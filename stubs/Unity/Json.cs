@@ -22,7 +22,7 @@ namespace UnityEngine
                 {
                     foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                     {
-                        if (f.IsNotSerialized || typeof(Delegate).IsAssignableFrom(f.FieldType)) continue;
+                        if (f.IsDefined(typeof(NonSerializedAttribute), false) || typeof(Delegate).IsAssignableFrom(f.FieldType)) continue;
                         if (f.IsPublic || f.IsDefined(typeof(SerializeField), false)) list.Add(f);
                     }
                 }
@@ -47,9 +47,9 @@ namespace UnityEngine
             if (t.IsPrimitive || t.IsEnum || t == typeof(string)) return true;
             if (t.IsArray) return t.GetArrayRank() == 1 && Supported(t.GetElementType());
             if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return Supported(t.GetGenericArguments()[0]);
-            if (t.IsValueType) return t.Namespace == "UnityEngine" || t.IsSerializable;
+            if (t.IsValueType) return t.Namespace == "UnityEngine" || t.IsDefined(typeof(SerializableAttribute), false);
             if (typeof(Object).IsAssignableFrom(t)) return false;
-            return t.IsSerializable && !t.IsAbstract && !t.IsInterface && !typeof(IDictionary).IsAssignableFrom(t);
+            return t.IsDefined(typeof(SerializableAttribute), false) && !t.IsAbstract && !t.IsInterface && !typeof(IDictionary).IsAssignableFrom(t);
         }
 
         private sealed class NoNullValues : IValueProvider
@@ -93,12 +93,6 @@ namespace UnityEngine
             object target = Activator.CreateInstance(type, true);
             Populate(token, target);
             return target;
-        }
-
-        public static void FromJsonOverwrite(string json, object objectToOverwrite)
-        {
-            if (string.IsNullOrEmpty(json)) return;
-            Populate(Parse(json), objectToOverwrite);
         }
 
         private static JToken Parse(string json)

@@ -44,7 +44,6 @@ namespace UnityEngine
                     catch (Exception e) { Debug.LogException(e); }
                 }
             }
-
         }
 
         internal static readonly FrameContext context = new FrameContext();
@@ -320,9 +319,8 @@ namespace UnityEngine
                 op?.Complete();
                 return;
             }
-            bool first = !_firstSceneLoaded;
+            if (!_firstSceneLoaded) RunInitializers();
             _firstSceneLoaded = true;
-            if (first) RunInitializers(false);
             foreach (GameObject root in _roots.ToList())
                 if (!root.destroyed && !root.isPrefab && root.sceneValue != DontDestroyScene)
                     DestroyNow(root);
@@ -334,18 +332,14 @@ namespace UnityEngine
             finally { _building--; }
             foreach (GameObject root in RootObjects())
                 if (root.activeInHierarchy) Wake(root);
-            if (first) RunInitializers(true);
-            SceneManager.RaiseSceneLoaded(ActiveScene);
             op?.Complete();
         }
 
-        /// <summary>[RuntimeInitializeOnLoadMethod] statics of the loaded game assemblies, once per play (first scene load).</summary>
-        private static void RunInitializers(bool afterSceneLoad)
+        /// <summary>[RuntimeInitializeOnLoadMethod] statics of the loaded game assemblies, once per play (before the first scene).</summary>
+        private static void RunInitializers()
         {
             foreach (MethodInfo m in InitializerMethods())
             {
-                var attr = m.GetCustomAttribute<RuntimeInitializeOnLoadMethodAttribute>();
-                if ((attr.loadType == RuntimeInitializeLoadType.AfterSceneLoad) != afterSceneLoad) continue;
                 try { m.Invoke(null, null); }
                 catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e); }
             }
@@ -381,7 +375,6 @@ namespace UnityEngine
                         if (m.IsDefined(typeof(RuntimeInitializeOnLoadMethodAttribute), false) && m.GetParameters().Length == 0 && !m.ContainsGenericParameters)
                             list.Add(m);
             }
-            list.Sort((x, y) => x.GetCustomAttribute<RuntimeInitializeOnLoadMethodAttribute>().loadType.CompareTo(y.GetCustomAttribute<RuntimeInitializeOnLoadMethodAttribute>().loadType));
             _initializers = list;
             return list;
         }
@@ -424,7 +417,7 @@ namespace UnityEngine
                 if (!mb.destroyed && mb.started && mb.enableCalled && mb.gameObject.activeInHierarchy)
                     CallLifecycle(mb, "Update");
 
-            RunCoroutines(false);
+            RunCoroutines();
             RunWaiters();
             RunInvokes();
             context.Drain();
@@ -435,7 +428,6 @@ namespace UnityEngine
 
             EngineHost.RaiseFrameTick(Time.deltaTime);
 
-            RunCoroutines(true);
             List<Action> eof;
             lock (_waitLock) { eof = _endOfFrame; _endOfFrame = new List<Action>(); }
             foreach (Action a in eof)
@@ -449,13 +441,12 @@ namespace UnityEngine
             if (EngineHost.QuitRequested && !_quitDone) Quit();
         }
 
-        private static void RunCoroutines(bool endOfFrame)
+        private static void RunCoroutines()
         {
             foreach (Coroutine co in _coroutines.ToArray())
             {
                 if (co.done || co.owner.destroyed) { co.done = true; continue; }
-                if (co.waitEndOfFrame != endOfFrame) continue;
-                if (!endOfFrame && co.resumeFrame > Time.frameCount) continue;
+                if (co.resumeFrame > Time.frameCount) continue;
                 if (co.waitUntil != null)
                 {
                     bool ready;
@@ -510,13 +501,6 @@ namespace UnityEngine
         }
 
         internal static bool QuitDone => _quitDone;
-
-        internal static void SendFocus(bool focus)
-        {
-            Application.isFocused = focus;
-            foreach (MonoBehaviour mb in _behaviours.ToArray())
-                if (!mb.destroyed && mb.awoken && mb.gameObject.activeInHierarchy) CallLifecycle(mb, "OnApplicationFocus", focus);
-        }
 
         internal static void ResetAll()
         {

@@ -1,5 +1,5 @@
-// Stand-in for Unity's Component, Behaviour, MonoBehaviour (Invoke, coroutines, destroyCancellationToken),
-// ScriptableObject and the coroutine yield instructions.
+// Stand-in for Unity's Component, Behaviour, MonoBehaviour (InvokeRepeating, coroutines, destroyCancellationToken)
+// and ScriptableObject.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -14,23 +14,12 @@ namespace UnityEngine
         public GameObject gameObject { get { return gameObjectValue; } internal set { gameObjectValue = value; } }
         public Transform transform => gameObjectValue?.transform;
         public override string name { get { return gameObjectValue != null ? gameObjectValue.name : base.name; } set { if (gameObjectValue != null) gameObjectValue.name = value; else base.name = value; } }
-        public string tag { get { return gameObjectValue.tag; } set { gameObjectValue.tag = value; } }
-        public bool CompareTag(string t) { return gameObjectValue.CompareTag(t); }
 
         public T GetComponent<T>() { return gameObjectValue.GetComponent<T>(); }
-        public Component GetComponent(Type type) { return gameObjectValue.GetComponent(type); }
-        public bool TryGetComponent<T>(out T component) { return gameObjectValue.TryGetComponent(out component); }
-        public T[] GetComponents<T>() { return gameObjectValue.GetComponents<T>(); }
         public T GetComponentInChildren<T>() { return gameObjectValue.GetComponentInChildren<T>(); }
         public T GetComponentInChildren<T>(bool includeInactive) { return gameObjectValue.GetComponentInChildren<T>(includeInactive); }
-        public T[] GetComponentsInChildren<T>() { return gameObjectValue.GetComponentsInChildren<T>(); }
         public T[] GetComponentsInChildren<T>(bool includeInactive) { return gameObjectValue.GetComponentsInChildren<T>(includeInactive); }
-        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) { gameObjectValue.GetComponentsInChildren(includeInactive, results); }
         public T GetComponentInParent<T>() { return gameObjectValue.GetComponentInParent<T>(); }
-        public T GetComponentInParent<T>(bool includeInactive) { return gameObjectValue.GetComponentInParent<T>(includeInactive); }
-        public T[] GetComponentsInParent<T>() { return gameObjectValue.GetComponentsInParent<T>(); }
-        public T[] GetComponentsInParent<T>(bool includeInactive) { return gameObjectValue.GetComponentsInParent<T>(includeInactive); }
-        public void SendMessage(string methodName) { gameObjectValue.SendMessage(methodName); }
     }
 
     public class Behaviour : Component
@@ -61,8 +50,6 @@ namespace UnityEngine
         [NonSerialized] internal readonly List<Runtime.PendingInvoke> invokes = new List<Runtime.PendingInvoke>();
         [NonSerialized] private CancellationTokenSource _destroyCts;
 
-        public bool useGUILayout { get; set; } = true;
-
         public CancellationToken destroyCancellationToken
         {
             get
@@ -87,8 +74,6 @@ namespace UnityEngine
         }
 
         // ---- Invoke ----
-        public void Invoke(string methodName, float time) { InvokeRepeating(methodName, time, -1f); }
-
         public void InvokeRepeating(string methodName, float time, float repeatRate)
         {
             if (destroyed) return;
@@ -98,8 +83,6 @@ namespace UnityEngine
 
         public void CancelInvoke() { invokes.Clear(); }
         public void CancelInvoke(string methodName) { invokes.RemoveAll(i => i.method == methodName); }
-        public bool IsInvoking() { return invokes.Count > 0; }
-        public bool IsInvoking(string methodName) { return invokes.Exists(i => i.method == methodName); }
 
         // ---- coroutines ----
         public Coroutine StartCoroutine(IEnumerator routine)
@@ -117,17 +100,7 @@ namespace UnityEngine
             return co;
         }
 
-        public Coroutine StartCoroutine(string methodName)
-        {
-            object r = Runtime.CallByName(this, methodName);
-            return r is IEnumerator e ? StartCoroutine(e) : null;
-        }
-
-        public void StopCoroutine(Coroutine routine) { if (routine != null) routine.Stop(); }
-        public void StopCoroutine(IEnumerator routine) { foreach (Coroutine c in coroutines.ToArray()) if (c.routine == routine) c.Stop(); }
         public void StopAllCoroutines() { foreach (Coroutine c in coroutines.ToArray()) c.Stop(); }
-
-        public static void print(object message) { Debug.Log(message); }
     }
 
     public class ScriptableObject : Object
@@ -143,16 +116,13 @@ namespace UnityEngine
         }
     }
 
-    // ---- coroutines and yield instructions ----
-    public class YieldInstruction { }
-
-    public sealed class Coroutine : YieldInstruction
+    // ---- coroutines ----
+    public sealed class Coroutine
     {
         internal readonly MonoBehaviour owner;
         internal readonly IEnumerator routine;
         internal bool done;
         internal Func<bool> waitUntil;       // resume when true
-        internal bool waitEndOfFrame;
         internal int resumeFrame;            // for "yield return null": resume in a later frame
 
         internal Coroutine(MonoBehaviour owner, IEnumerator routine) { this.owner = owner; this.routine = routine; }
@@ -168,7 +138,6 @@ namespace UnityEngine
         {
             if (done) return;
             waitUntil = null;
-            waitEndOfFrame = false;
             bool more;
             try { more = routine.MoveNext(); }
             catch (Exception e) { Debug.LogException(e); more = false; }
@@ -178,24 +147,6 @@ namespace UnityEngine
             switch (y)
             {
                 case null:
-                    break;
-                case WaitForSeconds w:
-                    { float until = Time.time + w.seconds; waitUntil = () => Time.time >= until; }
-                    break;
-                case WaitForSecondsRealtime w:
-                    { float until = Time.realtimeSinceStartup + w.waitTime; waitUntil = () => Time.realtimeSinceStartup >= until; }
-                    break;
-                case WaitForEndOfFrame _:
-                    waitEndOfFrame = true;
-                    break;
-                case CustomYieldInstruction c:
-                    waitUntil = () => !c.keepWaiting;
-                    break;
-                case Coroutine other:
-                    waitUntil = () => other.done;
-                    break;
-                case AsyncOperation op:
-                    waitUntil = () => op.isDone;
                     break;
                 case IEnumerator nested:
                     {
@@ -207,44 +158,5 @@ namespace UnityEngine
                     break;
             }
         }
-    }
-
-    public sealed class WaitForSeconds : YieldInstruction
-    {
-        internal readonly float seconds;
-        public WaitForSeconds(float seconds) { this.seconds = seconds; }
-    }
-
-    public sealed class WaitForEndOfFrame : YieldInstruction { }
-    public sealed class WaitForFixedUpdate : YieldInstruction { }
-
-    public abstract class CustomYieldInstruction : IEnumerator
-    {
-        public abstract bool keepWaiting { get; }
-        public object Current => null;
-        public bool MoveNext() { return keepWaiting; }
-        public virtual void Reset() { }
-    }
-
-    public class WaitForSecondsRealtime : CustomYieldInstruction
-    {
-        public float waitTime { get; set; }
-        private readonly float _until;
-        public WaitForSecondsRealtime(float time) { waitTime = time; _until = Time.realtimeSinceStartup + time; }
-        public override bool keepWaiting => Time.realtimeSinceStartup < _until;
-    }
-
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        private readonly Func<bool> _predicate;
-        public WaitUntil(Func<bool> predicate) { _predicate = predicate; }
-        public override bool keepWaiting => !_predicate();
-    }
-
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        private readonly Func<bool> _predicate;
-        public WaitWhile(Func<bool> predicate) { _predicate = predicate; }
-        public override bool keepWaiting => _predicate();
     }
 }

@@ -3,19 +3,16 @@
 using System;
 using System.Collections.Generic;
 using System.Net.Http;
-using System.Net.Http.Headers;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 
 namespace UnityEngine.Networking
 {
-    public abstract class UploadHandler : IDisposable
+    public abstract class UploadHandler
     {
         internal byte[] payload;
-        public byte[] data => payload;
         public string contentType { get; set; }
-        public void Dispose() { }
     }
 
     public sealed class UploadHandlerRaw : UploadHandler
@@ -23,54 +20,38 @@ namespace UnityEngine.Networking
         public UploadHandlerRaw(byte[] data) { payload = data; }
     }
 
-    public abstract class DownloadHandler : IDisposable
+    public abstract class DownloadHandler
     {
         internal byte[] received;
-        public byte[] data => received;
         public string text => received == null ? "" : Encoding.UTF8.GetString(received);
-        public bool isDone { get; internal set; }
-        public void Dispose() { }
     }
 
     public sealed class DownloadHandlerBuffer : DownloadHandler { }
 
-    public sealed class UnityWebRequestAsyncOperation : AsyncOperation
-    {
-        public UnityWebRequest webRequest { get; internal set; }
-    }
+    public sealed class UnityWebRequestAsyncOperation : AsyncOperation { }
 
     public class UnityWebRequest : IDisposable
     {
-        public enum Result { InProgress, Success, ConnectionError, ProtocolError, DataProcessingError }
+        public enum Result { InProgress, Success, ConnectionError, ProtocolError }
 
         public const string kHttpVerbGET = "GET";
         public const string kHttpVerbPOST = "POST";
-        public const string kHttpVerbPUT = "PUT";
         public const string kHttpVerbDELETE = "DELETE";
 
         private static readonly HttpClient Http = new HttpClient(new SocketsHttpHandler { UseCookies = false }) { Timeout = Timeout.InfiniteTimeSpan };
 
         private readonly List<KeyValuePair<string, string>> _headers = new List<KeyValuePair<string, string>>();
-        private Dictionary<string, string> _responseHeaders;
         private UnityWebRequestAsyncOperation _op;
 
         public string url { get; set; }
         public string method { get; set; } = kHttpVerbGET;
         public UploadHandler uploadHandler { get; set; }
         public DownloadHandler downloadHandler { get; set; }
-        /// <summary>Seconds; 0 waits for ever.</summary>
-        public int timeout { get; set; }
-        public bool disposeUploadHandlerOnDispose { get; set; } = true;
-        public bool disposeDownloadHandlerOnDispose { get; set; } = true;
         public Result result { get; private set; } = Result.InProgress;
         public string error { get; private set; }
         public long responseCode { get; private set; }
         public bool isDone { get; private set; }
-        public float downloadProgress => isDone ? 1f : 0f;
-        public float uploadProgress => isDone ? 1f : 0f;
 
-        public UnityWebRequest() { }
-        public UnityWebRequest(string url) { this.url = url; }
         public UnityWebRequest(string url, string method) { this.url = url; this.method = method; }
         public UnityWebRequest(string url, string method, DownloadHandler downloadHandler, UploadHandler uploadHandler)
         {
@@ -79,12 +60,6 @@ namespace UnityEngine.Networking
 
         public static UnityWebRequest Get(string uri) { return new UnityWebRequest(uri, kHttpVerbGET, new DownloadHandlerBuffer(), null); }
         public static UnityWebRequest Delete(string uri) { return new UnityWebRequest(uri, kHttpVerbDELETE); }
-
-        public static UnityWebRequest Post(string uri, string postData, string contentType)
-        {
-            var up = new UploadHandlerRaw(Encoding.UTF8.GetBytes(postData ?? "")) { contentType = contentType };
-            return new UnityWebRequest(uri, kHttpVerbPOST, new DownloadHandlerBuffer(), up);
-        }
 
         /// <summary>Form-encoded POST; the string is sent url-escaped as Unity does.</summary>
         public static UnityWebRequest PostWwwForm(string uri, string form)
@@ -95,43 +70,34 @@ namespace UnityEngine.Networking
         }
 
         public void SetRequestHeader(string name, string value) { _headers.Add(new KeyValuePair<string, string>(name, value)); }
-        public string GetResponseHeader(string name) { return _responseHeaders != null && _responseHeaders.TryGetValue(name.ToLowerInvariant(), out string v) ? v : null; }
-        public Dictionary<string, string> GetResponseHeaders() { return _responseHeaders; }
-
-        public void Abort()
-        {
-            if (isDone) return;
-            Finish(Result.ConnectionError, "Request aborted", 0, null, null);
-        }
 
         /// <summary>Starts the request; it completes in a frame after the reply (ConnectionError at once when the host is offline).</summary>
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
             if (_op != null) throw new InvalidOperationException("UnityWebRequest has already been sent; its cannot be sent again");
-            _op = new UnityWebRequestAsyncOperation { webRequest = this };
+            _op = new UnityWebRequestAsyncOperation();
             if (EngineHost.Offline)
             {
-                Runtime.AddWaiter(() => { Finish(Result.ConnectionError, "Cannot resolve destination host", 0, null, null); return true; });
+                Runtime.AddWaiter(() => { Finish(Result.ConnectionError, "Cannot resolve destination host", 0, null); return true; });
                 return _op;
             }
-            Task<(long code, byte[] body, Dictionary<string, string> headers, string failure)> task = Task.Run(Send);
+            Task<(long code, byte[] body)> task = Task.Run(Send);
             Runtime.AddWaiter(() =>
             {
                 if (isDone) return true;
                 if (!task.IsCompleted) return false;
                 var r = task.Result;
-                if (r.failure != null) Finish(Result.ConnectionError, r.failure == "timeout" ? "Request timeout" : "Cannot connect to destination host", 0, null, null);
-                else if (r.code >= 400) Finish(Result.ProtocolError, "HTTP/1.1 " + r.code + " " + ReasonPhrase(r.code), r.code, r.body, r.headers);
-                else Finish(Result.Success, null, r.code, r.body, r.headers);
+                if (r.code == 0) Finish(Result.ConnectionError, "Cannot connect to destination host", 0, null);
+                else if (r.code >= 400) Finish(Result.ProtocolError, "HTTP/1.1 " + r.code + " " + ReasonPhrase(r.code), r.code, r.body);
+                else Finish(Result.Success, null, r.code, r.body);
                 return true;
             });
             return _op;
         }
 
-        private async Task<(long, byte[], Dictionary<string, string>, string)> Send()
+        /// <summary>The reply's status and body; status 0 when no reply came.</summary>
+        private async Task<(long, byte[])> Send()
         {
-            using var cts = new CancellationTokenSource();
-            if (timeout > 0) cts.CancelAfter(TimeSpan.FromSeconds(timeout));
             try
             {
                 using var msg = new HttpRequestMessage(new HttpMethod(method), url);
@@ -154,30 +120,21 @@ namespace UnityEngine.Networking
                         msg.Headers.TryAddWithoutValidation(h.Key, h.Value);
                     }
                 }
-                using HttpResponseMessage resp = await Http.SendAsync(msg, cts.Token).ConfigureAwait(false);
-                byte[] body = await resp.Content.ReadAsByteArrayAsync(cts.Token).ConfigureAwait(false);
-                var headers = new Dictionary<string, string>();
-                foreach (var h in resp.Headers) headers[h.Key.ToLowerInvariant()] = string.Join(", ", h.Value);
-                foreach (var h in resp.Content.Headers) headers[h.Key.ToLowerInvariant()] = string.Join(", ", h.Value);
-                return ((long)resp.StatusCode, body, headers, null);
+                using HttpResponseMessage resp = await Http.SendAsync(msg).ConfigureAwait(false);
+                byte[] body = await resp.Content.ReadAsByteArrayAsync().ConfigureAwait(false);
+                return ((long)resp.StatusCode, body);
             }
-            catch (OperationCanceledException) { return (0, null, null, "timeout"); }
-            catch (Exception e) { return (0, null, null, e.Message); }
+            catch (Exception) { return (0, null); }
         }
 
-        private void Finish(Result r, string err, long code, byte[] body, Dictionary<string, string> headers)
+        private void Finish(Result r, string err, long code, byte[] body)
         {
             if (isDone) return;
             isDone = true;
             result = r;
             error = err;
             responseCode = code;
-            _responseHeaders = headers;
-            if (downloadHandler != null)
-            {
-                downloadHandler.received = body;
-                downloadHandler.isDone = true;
-            }
+            if (downloadHandler != null) downloadHandler.received = body;
             _op.Complete();
         }
 
@@ -193,10 +150,6 @@ namespace UnityEngine.Networking
             return sb.ToString();
         }
 
-        public void Dispose()
-        {
-            if (disposeUploadHandlerOnDispose) uploadHandler?.Dispose();
-            if (disposeDownloadHandlerOnDispose) downloadHandler?.Dispose();
-        }
+        public void Dispose() { }
     }
 }

@@ -6,9 +6,8 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSaveInEditor = 4, NotEditable = 8, DontSaveInBuild = 16, DontUnloadUnusedAsset = 32, DontSave = 52, HideAndDontSave = 61 }
-    public enum FindObjectsInactive { Exclude, Include }
-    public enum FindObjectsSortMode { None, InstanceID }
+    public enum HideFlags { HideAndDontSave = 61 }
+    public enum FindObjectsInactive { Include = 1 }
 
     public class Object
     {
@@ -19,8 +18,6 @@ namespace UnityEngine
 
         public virtual string name { get { return _name; } set { _name = value ?? ""; } }
         public HideFlags hideFlags { get; set; }
-
-        public int GetInstanceID() { return _instanceId; }
 
         public static bool operator ==(Object a, Object b)
         {
@@ -43,12 +40,6 @@ namespace UnityEngine
             Runtime.ScheduleDestroy(obj, t);
         }
 
-        public static void DestroyImmediate(Object obj)
-        {
-            if (obj is null || obj.destroyed) return;
-            Runtime.DestroyNow(obj);
-        }
-
         public static void DontDestroyOnLoad(Object target)
         {
             GameObject go = target as GameObject ?? (target as Component)?.gameObject;
@@ -63,17 +54,6 @@ namespace UnityEngine
 
         public static T Instantiate<T>(T original) where T : Object { return (T)Cloner.Instantiate(original, null); }
         public static T Instantiate<T>(T original, Transform parent) where T : Object { return (T)Cloner.Instantiate(original, parent); }
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object { return (T)Cloner.Instantiate(original, parent); }
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object { return Instantiate(original, position, rotation, null); }
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
-        {
-            T copy = (T)Cloner.Instantiate(original, parent);
-            Transform t = (copy as GameObject)?.transform ?? (copy as Component)?.transform;
-            if (t != null) { t.position = position; t.rotation = rotation; }
-            return copy;
-        }
-        public static Object Instantiate(Object original) { return Cloner.Instantiate(original, null); }
-        public static Object Instantiate(Object original, Transform parent) { return Cloner.Instantiate(original, parent); }
 
         // ---- searches over live scene objects (prefab templates excluded) ----
         internal static IEnumerable<T> AllOfType<T>(bool includeInactive)
@@ -89,24 +69,7 @@ namespace UnityEngine
             }
         }
 
-        internal static IEnumerable<Object> AllOfType(Type type, bool includeInactive)
-        {
-            if (type == typeof(GameObject))
-                return Runtime.SceneObjects().Where(g => includeInactive || g.activeInHierarchy);
-            return AllOfType<Component>(includeInactive).Where(type.IsInstanceOfType);
-        }
-
-        public static T FindObjectOfType<T>() where T : Object { return AllOfType<T>(false).FirstOrDefault(); }
-        public static T FindObjectOfType<T>(bool includeInactive) where T : Object { return AllOfType<T>(includeInactive).FirstOrDefault(); }
-        public static T[] FindObjectsOfType<T>() where T : Object { return AllOfType<T>(false).ToArray(); }
-        public static T[] FindObjectsOfType<T>(bool includeInactive) where T : Object { return AllOfType<T>(includeInactive).ToArray(); }
-        public static T FindFirstObjectByType<T>() where T : Object { return AllOfType<T>(false).FirstOrDefault(); }
-        public static T FindFirstObjectByType<T>(FindObjectsInactive inactive) where T : Object { return AllOfType<T>(inactive == FindObjectsInactive.Include).FirstOrDefault(); }
         public static T FindAnyObjectByType<T>() where T : Object { return AllOfType<T>(false).FirstOrDefault(); }
-        public static T FindAnyObjectByType<T>(FindObjectsInactive inactive) where T : Object { return AllOfType<T>(inactive == FindObjectsInactive.Include).FirstOrDefault(); }
-        public static T[] FindObjectsByType<T>(FindObjectsSortMode sortMode) where T : Object { return AllOfType<T>(false).ToArray(); }
         public static T[] FindObjectsByType<T>(FindObjectsInactive inactive) where T : Object { return AllOfType<T>(inactive == FindObjectsInactive.Include).ToArray(); }
-        public static T[] FindObjectsByType<T>(FindObjectsInactive inactive, FindObjectsSortMode sortMode) where T : Object { return AllOfType<T>(inactive == FindObjectsInactive.Include).ToArray(); }
-        public static Object FindObjectOfType(Type type) { return AllOfType(type, false).FirstOrDefault(); }
     }
 }

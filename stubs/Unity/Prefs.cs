@@ -9,8 +9,7 @@ using Newtonsoft.Json.Linq;
 
 namespace UnityEngine
 {
-    public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
-    public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13, LinuxEditor = 16 }
+    public enum NetworkReachability { NotReachable, ReachableViaLocalAreaNetwork }
 
     public static class Application
     {
@@ -28,21 +27,9 @@ namespace UnityEngine
         }
 
         public static NetworkReachability internetReachability => EngineHost.Offline ? NetworkReachability.NotReachable : NetworkReachability.ReachableViaLocalAreaNetwork;
-        public static string version => "1.0";
-        public static string productName => "ElroDex";
-        public static string companyName => "ElroDex";
-        public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
-        public static bool isEditor => false;
-        public static bool isMobilePlatform => false;
-        public static bool isPlaying => true;
-        public static bool isFocused { get; internal set; } = true;
-        public static int targetFrameRate { get; set; } = -1;
-        public static bool runInBackground { get; set; } = true;
 
         /// <summary>Ends the loop: at the end of this frame OnApplicationQuit runs and every object is destroyed.</summary>
         public static void Quit() { EngineHost.QuitRequested = true; }
-        public static void Quit(int exitCode) { Quit(); }
-        public static void OpenURL(string url) { Debug.Log("OpenURL " + url); }
     }
 
     public static class SystemInfo
@@ -66,10 +53,6 @@ namespace UnityEngine
                 }
             }
         }
-
-        public static string deviceModel => "Linux PC";
-        public static string deviceName => Environment.MachineName;
-        public static string operatingSystem => Environment.OSVersion.ToString();
     }
 
     public static class PlayerPrefs
@@ -109,17 +92,11 @@ namespace UnityEngine
         private static JToken Get(string key) { lock (_lock) return Values().TryGetValue(key, out JToken v) ? v : null; }
 
         public static void SetInt(string key, int value) { Set(key, new JValue(value)); }
-        public static void SetFloat(string key, float value) { Set(key, new JValue(value)); }
         public static void SetString(string key, string value) { Set(key, new JValue(value ?? "")); }
-        public static int GetInt(string key) { return GetInt(key, 0); }
         public static int GetInt(string key, int defaultValue) { JToken v = Get(key); return v != null && v.Type == JTokenType.Integer ? v.Value<int>() : defaultValue; }
-        public static float GetFloat(string key) { return GetFloat(key, 0f); }
-        public static float GetFloat(string key, float defaultValue) { JToken v = Get(key); return v != null && (v.Type == JTokenType.Float || v.Type == JTokenType.Integer) ? v.Value<float>() : defaultValue; }
-        public static string GetString(string key) { return GetString(key, ""); }
         public static string GetString(string key, string defaultValue) { JToken v = Get(key); return v != null && v.Type == JTokenType.String ? v.Value<string>() : defaultValue; }
         public static bool HasKey(string key) { return Get(key) != null; }
         public static void DeleteKey(string key) { lock (_lock) { if (Values().Remove(key)) Write(); } }
-        public static void DeleteAll() { lock (_lock) { Values().Clear(); Write(); } }
         /// <summary>Every change is written at once; Save is kept for the callers.</summary>
         public static void Save() { lock (_lock) { Values(); Write(); } }
 

@@ -7,7 +7,7 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum Space { World, Self }
+    public enum Space { Self }
 
     public class Transform : Component, IEnumerable
     {
@@ -19,7 +19,7 @@ namespace UnityEngine
 
         internal Transform() { }
 
-        public Transform parent { get { return parentValue; } set { SetParent(value, true); } }
+        public Transform parent => parentValue;
         public int childCount => children.Count;
         public Transform root { get { Transform t = this; while (t.parentValue != null) t = t.parentValue; return t; } }
         public Transform GetChild(int index) { return children[index]; }
@@ -28,7 +28,7 @@ namespace UnityEngine
         public virtual Vector3 localPosition { get { return localPositionValue; } set { localPositionValue = value; } }
         public Quaternion localRotation { get { return _localRotation; } set { _localRotation = value; } }
         public Vector3 localScale { get { return _localScale; } set { _localScale = value; } }
-        public Vector3 localEulerAngles { get { return _localRotation.eulerAngles; } set { _localRotation = Quaternion.Euler(value); } }
+        public Vector3 localEulerAngles => _localRotation.eulerAngles;
 
         public Vector3 position
         {
@@ -42,11 +42,8 @@ namespace UnityEngine
             set { _localRotation = parentValue == null ? value : Quaternion.Inverse(parentValue.rotation) * value; }
         }
 
-        public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
+        public Vector3 eulerAngles => rotation.eulerAngles;
         public Vector3 lossyScale => parentValue == null ? _localScale : Vector3.Scale(parentValue.lossyScale, _localScale);
-        public Vector3 up => rotation * Vector3.up;
-        public Vector3 right => rotation * Vector3.right;
-        public Vector3 forward => rotation * Vector3.forward;
 
         public Vector3 TransformPoint(Vector3 p)
         {
@@ -63,21 +60,9 @@ namespace UnityEngine
 
         private static float Div(float a, float b) { return b == 0f ? 0f : a / b; }
 
-        public void Rotate(float x, float y, float z) { Rotate(new Vector3(x, y, z), Space.Self); }
-        public void Rotate(float x, float y, float z, Space relativeTo) { Rotate(new Vector3(x, y, z), relativeTo); }
-        public void Rotate(Vector3 euler) { Rotate(euler, Space.Self); }
-        public void Rotate(Vector3 euler, Space relativeTo)
-        {
-            Quaternion q = Quaternion.Euler(euler);
-            if (relativeTo == Space.Self) _localRotation = _localRotation * q;
-            else rotation = q * rotation;
-        }
-
-        public void Translate(Vector3 delta) { position = position + rotation * delta; }
+        public void Rotate(float x, float y, float z, Space relativeTo) { _localRotation = _localRotation * Quaternion.Euler(x, y, z); }
 
         // ---- tree ----
-        public void SetParent(Transform newParent) { SetParent(newParent, true); }
-
         public void SetParent(Transform newParent, bool worldPositionStays)
         {
             if (newParent is null) newParent = null;
@@ -125,14 +110,6 @@ namespace UnityEngine
             parentValue.children.Insert(Math.Max(0, Math.Min(index, parentValue.children.Count)), this);
         }
 
-        public bool IsChildOf(Transform p)
-        {
-            for (Transform t = this; t != null; t = t.parentValue) if (ReferenceEquals(t, p)) return true;
-            return false;
-        }
-
-        public void DetachChildren() { foreach (Transform ch in children.ToArray()) ch.SetParent(null, true); }
-
         /// <summary>Finds a descendant by a path of child names ("a/b/c"), inactive ones included.</summary>
         public Transform Find(string path)
         {
@@ -156,20 +133,11 @@ namespace UnityEngine
 
     public class RectTransform : Transform
     {
-        public enum Edge { Left, Right, Top, Bottom }
-        public enum Axis { Horizontal, Vertical }
-
         public Vector2 anchorMin { get; set; } = new Vector2(0.5f, 0.5f);
         public Vector2 anchorMax { get; set; } = new Vector2(0.5f, 0.5f);
         public Vector2 anchoredPosition { get; set; }
         public Vector2 sizeDelta { get; set; } = new Vector2(100f, 100f);
         public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
-
-        public Vector3 anchoredPosition3D
-        {
-            get { return new Vector3(anchoredPosition.x, anchoredPosition.y, localPositionValue.z); }
-            set { anchoredPosition = new Vector2(value.x, value.y); localPositionValue.z = value.z; }
-        }
 
         /// <summary>The parent's rect; null when there is nothing to anchor to (a root, or a plain Transform parent).</summary>
         private Rect? ParentRect()
@@ -263,17 +231,6 @@ namespace UnityEngine
             GetLocalCorners(corners);
             for (int i = 0; i < 4; i++) corners[i] = TransformPoint(corners[i]);
         }
-
-        public void SetSizeWithCurrentAnchors(Axis axis, float size)
-        {
-            Vector2 s = sizeDelta;
-            Vector2 cur = Size;
-            int i = (int)axis;
-            if (i == 0) s.x = size - (cur.x - sizeDelta.x); else s.y = size - (cur.y - sizeDelta.y);
-            sizeDelta = s;
-        }
-
-        public void ForceUpdateRectTransforms() { }
 
         internal override void CopyPoseFrom(Transform other)
         {

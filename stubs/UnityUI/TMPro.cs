@@ -1,4 +1,4 @@
-// Stand-in for TextMeshPro (TMPro): text and input components that keep what is set on them.
+// Stand-in for TextMeshPro (TMPro): text components that keep what is set on them.
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -6,7 +6,7 @@ namespace TMPro
 {
     public enum TextAlignmentOptions { Center = 514 }
 
-    public enum FontStyles { Normal = 0, Bold = 1 }
+    public enum FontStyles { Bold = 1 }
 
     public class TMP_FontAsset : ScriptableObject
     {
@@ -14,7 +14,7 @@ namespace TMPro
 
     public static class TMP_Settings
     {
-        public static TMP_FontAsset defaultFontAsset { get; set; }
+        public static TMP_FontAsset defaultFontAsset { get; }
     }
 
     public class TMP_Text : Graphic
@@ -30,13 +30,5 @@ namespace TMPro
 
     public class TextMeshProUGUI : TMP_Text
     {
-    }
-
-    public class TMP_InputField : Selectable
-    {
-        public enum ContentType { Standard, Autocorrected, IntegerNumber, DecimalNumber, Alphanumeric, Name, EmailAddress, Password, Pin, Custom }
-
-        public string text { get; set; } = "";
-        public ContentType contentType { get; set; }
     }
 }

@@ -15,7 +15,7 @@ namespace UnityEngine.UI
 
     public class Image : Graphic
     {
-        public enum Type { Simple, Sliced, Tiled, Filled }
+        public enum Type { Simple, Filled }
 
         public Sprite sprite { get; set; }
         public Type type { get; set; }
@@ -32,20 +32,20 @@ namespace UnityEngine.UI
 
     public struct Navigation
     {
-        public enum Mode { None = 0, Horizontal = 1, Vertical = 2, Automatic = 3, Explicit = 4 }
+        public enum Mode { None, Automatic }
 
         public Mode mode { get; set; }
     }
 
     public class Selectable : MonoBehaviour
     {
-        public enum Transition { None, ColorTint, SpriteSwap, Animation }
+        public enum Transition { None, ColorTint }
 
         public bool interactable { get; set; } = true;
         public Graphic targetGraphic { get; set; }
         public Transition transition { get; set; } = Transition.ColorTint;
         public Navigation navigation { get; set; } = new Navigation { mode = Navigation.Mode.Automatic };
-        public Image image { get { return targetGraphic as Image; } set { targetGraphic = value; } }
+        public Image image => targetGraphic as Image;
 
         public bool IsInteractable() { return interactable; }
     }
@@ -67,14 +67,12 @@ namespace UnityEngine.UI
 
     public class InputField : Selectable
     {
-        public enum ContentType { Standard, Autocorrected, IntegerNumber, DecimalNumber, Alphanumeric, Name, EmailAddress, Password, Pin, Custom }
+        public enum ContentType { Standard, Password }
 
         private string _text = "";
 
         public string text { get { return _text; } set { _text = value ?? ""; } }
         public ContentType contentType { get; set; }
-        public Text textComponent { get; set; }
-        public Graphic placeholder { get; set; }
 
         public void ForceLabelUpdate() { }
     }
@@ -83,9 +81,8 @@ namespace UnityEngine.UI
     {
         private float _value;
 
-        public float minValue { get; set; }
-        public float maxValue { get; set; } = 1f;
-        public RectTransform fillRect { get; set; }
+        public float minValue { get; }
+        public float maxValue { get; } = 1f;
         public float value { get { return _value; } set { _value = Mathf.Clamp(value, minValue, maxValue); } }
     }
 
