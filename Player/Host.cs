@@ -220,7 +220,7 @@ namespace ElroDex.Player
         /// The opaque full-screen panel drawn above GO, if any (as the login page covers the landing
         /// screen); a tap there lands on it.
         /// </summary>
-        public static GameObject CoveredBy(GameObject go)
+        private static GameObject CoveredBy(GameObject go)
         {
             for (Transform t = go.transform; t.parent != null; t = t.parent)
                 for (int i = t.GetSiblingIndex() + 1; i < t.parent.childCount; i++)
@@ -240,7 +240,7 @@ namespace ElroDex.Player
                 && rect.rect.width >= screen.rect.width - 1f && rect.rect.height >= screen.rect.height - 1f;
         }
 
-        public static string PathOf(GameObject go)
+        private static string PathOf(GameObject go)
         {
             string path = go.name;
             for (Transform t = go.transform.parent; t != null; t = t.parent)
