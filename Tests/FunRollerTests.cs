@@ -138,6 +138,16 @@ namespace ElroDex.Tests
             int won = int.Parse(Text("Canvas/Game/TopBar/Winnings"));
             Assert.True(won == 20 || won == 360, "winnings " + won);
 
+            // A Take tapped offline shows the popup and claims nothing; after Reconnect it is shown again.
+            EngineHost.Offline = true;
+            Click("Canvas/Game/TopBar/TakeButton");
+            const string alert = "Canvas/InternetAlertPopup(Clone)";
+            WaitFor(() => Shown(alert) && Find(alert + "/Panel/ReconnectButton").transform.localScale.x > 0.99f, "the internet alert");
+            EngineHost.Offline = false;
+            Click(alert + "/Panel/ReconnectButton");
+            WaitFor(() => Shown("Canvas/Game/TopBar/TakeButton"), "the Take button after Reconnect", 5);
+            Assert.Equal(960, Coins(account.token));
+
             Click("Canvas/Game/TopBar/TakeButton");
             WaitFor(() => Text(Balance) == (960 + won).ToString() && !Shown("Canvas/Game/TopBar/TakeButton"), "the winnings in the balance");
             Assert.Equal(960 + won, Coins(account.token));

@@ -385,7 +385,9 @@ namespace ElroDex.FunRoller
         private void OnTakeClicked()
         {
             SoundManager.instance.PlayTake();
-            SetClaimInProgress(true);
+            // The claim returns at its internet or token check without clearing the flag, so the
+            // flag is set only when the claim will be sent.
+            SetClaimInProgress(GS.instance.IsInternetAvailable() && !string.IsNullOrWhiteSpace(GS.instance.LoginData?.token));
             _apiManager.CallClaimWinnings();
         }
 
