@@ -21,6 +21,9 @@ namespace ElroDex.Player
 
             Scenes.RegisterAll(url);
             EngineHost.ToastShown += text => Console.WriteLine("[toast] " + text);
+            EngineHost.SoundPlayed += name => Console.WriteLine("[sound] " + name);
+            // The device's network before the first frame; `offline off` switches it on.
+            EngineHost.Offline = Environment.GetEnvironmentVariable("ELRODEX_OFFLINE") == "1";
             Console.WriteLine("[player] ElroDex, server " + Scenes.ServerUrl + " - " + Help);
 
             // Lines typed (or piped) on stdin; null marks the end of input.
@@ -93,6 +96,7 @@ namespace ElroDex.Player
                         error = "wait SECONDS";
                     break;
                 case "show":
+                    Console.WriteLine("[screen] " + Screen.width + "x" + Screen.height + " " + Screen.fullScreenMode);
                     Console.Write(Host.Screen());
                     break;
                 case "offline":

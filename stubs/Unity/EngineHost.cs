@@ -78,6 +78,11 @@ namespace UnityEngine
             ToastShown?.Invoke(text);
         }
 
+        // ---- sounds ----
+        /// <summary>Raised with the clip's name each time an AudioSource starts a clip (Play, PlayOneShot).</summary>
+        public static event Action<string> SoundPlayed;
+        internal static void PlaySound(AudioClip clip) { SoundPlayed?.Invoke(clip.name); }
+
         // ---- frame hooks ----
         /// <summary>Raised at the start of each frame after the key presses are taken, before Start/Update (InputActions fire here).</summary>
         public static event Action EarlyUpdate;

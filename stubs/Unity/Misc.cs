@@ -261,9 +261,10 @@ namespace UnityEngine
             if (clip == null) return;
             _playing = true;
             _playingUntil = Time.time + clip.length;
+            EngineHost.PlaySound(clip);
         }
         public void Stop() { _playing = false; }
-        public void PlayOneShot(AudioClip c) { if (c != null) oneShots.Add(c); }
+        public void PlayOneShot(AudioClip c) { if (c != null) { oneShots.Add(c); EngineHost.PlaySound(c); } }
     }
 
     public sealed class CanvasGroup : Behaviour
