@@ -137,6 +137,8 @@ public class QuitPopup : MonoBehaviour
     public void HidePopup()
     {
         DOTween.Kill(this);
+        // A second Yes during the hide would confirm twice.
+        _yesButton.interactable = false;
 
         _backgroundDimmer.DOFade(0f, _fadeDuration);
 
