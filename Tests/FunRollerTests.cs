@@ -92,6 +92,8 @@ namespace ElroDex.Tests
             WaitFor(() => ToastCount("Bets placed successfully") == 2, "the pending bet sent at autosubmit", 8);
             Assert.Equal(980, Coins(account.token));
 
+            WaitFor(() => Shown(Board + "Buttons/Previous"), "the repeat button at the result", 10);
+            Assert.False(Interactable(Board + "Buttons/Previous"));
             WaitFor(() => Shown(Board + "Buttons/Previous") && Interactable(Table + "Number/1"), "the repeat button next round", 15);
             Click(Board + "Buttons/Previous");
             WaitFor(() => ToastCount("Bets placed successfully") == 3, "the previous round resubmitted");

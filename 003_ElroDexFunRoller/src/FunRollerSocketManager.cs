@@ -393,8 +393,8 @@ namespace ElroDex.FunRoller
                     
                     if (jtoken != null)
                     {
-                        var dataToken = jtoken["data"];
-                        JToken nums = dataToken != null ? dataToken["lastTenWinners"] : jtoken["lastTenWinners"];
+                        var dataToken = (jtoken as JObject)?["data"];
+                        JToken nums = dataToken != null ? dataToken["lastTenWinners"] : (jtoken as JObject)?["lastTenWinners"];
                         if (nums == null && jtoken.Type == JTokenType.Array)
                         {
                             nums = jtoken;
@@ -421,7 +421,7 @@ namespace ElroDex.FunRoller
                             }
                             arr = result.ToArray();
                         }
-                        var phaseToken = dataToken != null ? dataToken["currentPhase"] : jtoken["currentPhase"];
+                        var phaseToken = dataToken != null ? dataToken["currentPhase"] : (jtoken as JObject)?["currentPhase"];
                         if (phaseToken != null) phase = phaseToken.ToString();
 
                         // Returns the first named field that holds a non-negative integer, whether
@@ -431,7 +431,7 @@ namespace ElroDex.FunRoller
                         {
                             foreach (string name in names)
                             {
-                                var token = dataToken != null ? dataToken[name] : jtoken[name];
+                                var token = dataToken != null ? dataToken[name] : (jtoken as JObject)?[name];
                                 if (token != null)
                                 {
                                     if (token.Type == JTokenType.Integer && token.Value<int>() >= 0)
@@ -450,7 +450,7 @@ namespace ElroDex.FunRoller
                         {
                             foreach (string name in names)
                             {
-                                var token = dataToken != null ? dataToken[name] : jtoken[name];
+                                var token = dataToken != null ? dataToken[name] : (jtoken as JObject)?[name];
                                 if (token != null)
                                 {
                                     var value = token.ToString();

@@ -139,7 +139,7 @@ namespace ElroDex.FunRoller
             get
             {
                 IBettingConfig cfg = bettingConfig;
-                if (cfg != null)
+                if (bettingConfig != null)
                 {
                     return cfg.MaxBetPerSpot;
                 }
@@ -1524,7 +1524,7 @@ namespace ElroDex.FunRoller
             if (_previousBetButton != null)
             {
                 _previousBetButton.gameObject.SetActive(showUndo);
-                _previousBetButton.interactable = showUndo && HasPreviousRoundBets;
+                _previousBetButton.interactable = showUndo && HasPreviousRoundBets && bettingInteractable;
             }
         }
 
@@ -2491,11 +2491,12 @@ namespace ElroDex.FunRoller
         }
 
         /// <summary>
-        /// Overwrites the selected chip amount without updating the chip visuals or the saved
-        /// preference; the placement still goes through the per-spot cap.
+        /// Places the amount as if it were the selected chip, then gives the selected chip its
+        /// amount back; the placement still goes through the per-spot cap.
         /// </summary>
         public void PlaceBetByType(string betType, string betValue, int amount)
         {
+            int selectedChipAmount = currentChipAmount;
             currentChipAmount = amount;
             string key = BuildKey(betType, betValue, null);
             if (betDefinitions.ContainsKey(key))
@@ -2506,6 +2507,7 @@ namespace ElroDex.FunRoller
             {
                 Debug.LogWarning($"Bet type not found: {betType}={betValue}");
             }
+            currentChipAmount = selectedChipAmount;
         }
 
         private bool TryGetNumberLabel(Transform root, out string label)

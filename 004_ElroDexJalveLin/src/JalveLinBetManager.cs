@@ -63,7 +63,7 @@ namespace ElroDex.JalveLin
 
         // Single resolution point for the per-number cap (ruleset §10). The config asset,
         // when present, is authoritative; otherwise the inline serialized fallback is used.
-        public int MaxBetPerNumber => bettingConfig is IBettingConfig config ? config.MaxBetPerNumber : _maxBetPerNumber;
+        public int MaxBetPerNumber => bettingConfig != null ? bettingConfig.MaxBetPerNumber : _maxBetPerNumber;
         public List<BetData> BetData => _betData;
 
         /// <summary>Read-only bet slot buttons (0-9).</summary>
