@@ -115,6 +115,10 @@ namespace ElroDex.Tests
             WaitFor(() => Text(Game + "Slots/Slot3/Amount") == "10", "the previous bet staged");
             Assert.Equal("10", Text(Game + "TotalBet"));
             Assert.Equal("980", Text(Balance));
+
+            // A disconnect asked for stays: no phase event comes to close betting.
+            Object.FindAnyObjectByType<ElroDex.JalveLin.JalveLinSocketManager>().Disconnect();
+            Assert.False(Until(() => !Interactable(Game + "Slots/Slot1"), 6), "betting closed after Disconnect");
         }
 
         [Fact]

@@ -130,12 +130,15 @@ namespace ElroDex.Tests
             rotate.StartSpin();
             EngineHost.RunFor(0.5f);
             Assert.NotEqual(0f, Angle());
-            bool fading = false;
+            bool fading = false, fadingIn = true;
+            float shown = 0f;
             Assert.True(EngineHost.RunUntil(() =>
             {
+                if (Texture(0) == "Ball0") { fadingIn &= Alpha(1) >= shown; shown = Alpha(1); }
                 fading |= Alpha(1) > 0.05f && Alpha(1) < 0.95f;
                 return fading && Texture(0) == "Ball1" && Alpha(0) == 1f;
             }, 4f), "the cross-fade to the second texture");
+            Assert.True(fadingIn, "the second texture fades in over the first");
 
             rotate.StopSpin();
             EngineHost.RunFor(2f);

@@ -96,7 +96,7 @@ namespace ElroDex.JalveLin
             Debug.Log("ðŸ“¤ Sending JSON â†’ " + json);
 
             byte[] jsonToSend = Encoding.UTF8.GetBytes(json);
-            UnityWebRequest req = new UnityWebRequest(url, "POST");
+            using UnityWebRequest req = new UnityWebRequest(url, "POST");
             req.uploadHandler = new UploadHandlerRaw(jsonToSend);
             req.downloadHandler = new DownloadHandlerBuffer();
             req.SetRequestHeader("Content-Type", "application/json");
@@ -225,7 +225,7 @@ namespace ElroDex.JalveLin
             }
 
             string url = GS.instance.URL + GS.instance.URLEndPoint + "api/users/claim-winnings";
-            var req = UnityWebRequest.PostWwwForm(url, "");
+            using var req = UnityWebRequest.PostWwwForm(url, "");
             req.SetRequestHeader("Authorization", "Bearer " + token);
 
             await req.SendWebRequest();
@@ -277,7 +277,7 @@ namespace ElroDex.JalveLin
 
             string url = GS.instance.URL + "api/users/profile";
 
-            UnityWebRequest req = UnityWebRequest.Get(url);
+            using UnityWebRequest req = UnityWebRequest.Get(url);
             req.SetRequestHeader("Authorization", "Bearer " + token);
 
             await req.SendWebRequest();
@@ -324,7 +324,7 @@ namespace ElroDex.JalveLin
 
             string url = GS.instance.URL + GS.instance.URLEndPoint + "api/users/winning-balance";
 
-            UnityWebRequest req = UnityWebRequest.Get(url);
+            using UnityWebRequest req = UnityWebRequest.Get(url);
             req.SetRequestHeader("Authorization", "Bearer " + token);
 
             await req.SendWebRequest();

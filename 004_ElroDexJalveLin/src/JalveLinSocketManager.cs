@@ -64,12 +64,15 @@ namespace ElroDex.JalveLin
             socket.OnDisconnected += (sender, e) =>
             {
                 Debug.Log($"🔴 Disconnected from Socket.IO server: {e}");
-                // The reconnect attempt is queued and runs on the next frame, not on the socket
-                // thread. The loading overlay stays up until a reconnect or welcome event hides
-                // it.
+                // A disconnect this client asked for (Disconnect, teardown) stays disconnected.
+                if (e == DisconnectReason.IOClientDisconnect) return;
+                // The loading overlay stays up until a reconnect or welcome event hides it. After a
+                // lost connection the library's own reconnection runs; only a disconnect by the
+                // server, which the library does not retry, is reconnected here, on the next frame.
                 mainThreadActions.Enqueue(() =>
                 {
                     if (JalveLinUIManager.instance != null) JalveLinUIManager.instance.ShowLoading(true);
+                    if (e != DisconnectReason.IOServerDisconnect) return;
 
                     Debug.Log("🔄 Attempting auto reconnect...");
                     // Not awaited, so a failure here is not caught by this handler.

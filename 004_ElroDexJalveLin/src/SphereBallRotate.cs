@@ -116,7 +116,9 @@ namespace ElroDex.JalveLin
             // about 0.033.
             _fadeProgress += Time.deltaTime / Mathf.Max(_fadeDuration, 0.01f);
             _fadeProgress  = Mathf.Clamp01(_fadeProgress);
-            ApplyBlend(_fadeProgress);
+            // _matA holds the old texture and _matB the new one, so _matA's share falls as the
+            // fade runs.
+            ApplyBlend(1f - _fadeProgress);
             // When a fade completes, the target texture moves into _matA so the next fade starts
             // from it, and _matB is left free for StartFade to reload.
             if (_fadeProgress >= 1f) { _currentTex = _nextTex; SetTexToMat(_matA, _currentTex); _matA.SetTextureOffset(TexID, Vector2.zero); _matA.SetTextureScale(TexID, Vector2.one); ApplyBlend(1f); }
