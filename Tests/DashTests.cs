@@ -15,7 +15,7 @@ namespace ElroDex.Tests
         public void Splash_loads_the_dashboard_or_waits_offline_for_Reconnect()
         {
             StartGame();
-            WaitFor(() => Shown("Canvas/LoginPage"), "the dashboard's login page", 5);
+            WaitFor(() => Shown("Canvas/LoginPage"), "the dashboard's login page", 12);
 
             EngineHost.Reset();
             EngineHost.Offline = true;
@@ -30,7 +30,7 @@ namespace ElroDex.Tests
             EngineHost.Offline = false;
             EngineHost.RunFor(0.4f);
             Click(alert + "/Panel/ReconnectButton");
-            WaitFor(() => Shown("Canvas/LoginPage"), "the dashboard after Reconnect", 5);
+            WaitFor(() => Shown("Canvas/LoginPage"), "the dashboard after Reconnect", 12);
         }
 
         [Fact]
@@ -118,7 +118,7 @@ namespace ElroDex.Tests
             Assert.True(Shown("Canvas/Home/LuckySpin/Checkmark"));
 
             Restart();
-            WaitFor(() => Text("Canvas/Home/AccountId") == "1000000002", "the restored session", 8);
+            WaitFor(() => Text("Canvas/Home/AccountId") == "1000000002", "the restored session", 12);
             Assert.False(Shown("Canvas/LoginPage"));
             Assert.False(Shown("Canvas/Home/FunRoller"));
         }
@@ -132,7 +132,7 @@ namespace ElroDex.Tests
             foreach (var (tile, events, url, sceneObject) in modes)
             {
                 Restart();
-                WaitFor(() => Shown("Canvas/Home/" + tile) && Text("Canvas/Home/AccountId")?.Length == 10, "the dashboard");
+                WaitFor(() => Shown("Canvas/Home/" + tile) && Text("Canvas/Home/AccountId")?.Length == 10, "the dashboard", 12);
                 Click("Canvas/Home/" + tile);
                 Assert.True(Shown("Canvas/Home/" + tile + "/Checkmark"));
                 Click("Canvas/Home/PlayButton");

@@ -215,7 +215,7 @@ namespace ElroDex.Tests
         protected void ToLoginPage()
         {
             StartGame();
-            WaitFor(() => Shown("Canvas/LoginPage"), "the login page");
+            WaitFor(() => Shown("Canvas/LoginPage"), "the login page", 12);
         }
 
         /// <summary>Logs in through the login page and waits for the dashboard with the profile.</summary>

@@ -36,7 +36,6 @@ namespace ElroDex.Splash
             // 해당 로직 제거 시 splash가 초고속으로 넘어가서 애니메이션도 안보임
             // 랜덤한 시간을 얻는 이유는 로딩이 항상 일정해보이기 않기 위함
             var targetTime = UnityEngine.Random.Range(5f, 10f);
-            targetTime = 1;
             var time = 0f;
             while (time < targetTime)
             {
