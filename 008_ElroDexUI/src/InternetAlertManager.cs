@@ -99,9 +99,9 @@ namespace ElroDex.UI
 
             seq.AppendInterval(_buttonAppearDelay);
 
-            // Join starts the button alongside the 0.15s interval, not after it. The button grows
-            // while the panel settles, and _buttonAppearDelay adds no delay.
-            seq.Join(
+            // Append starts the button after the _buttonAppearDelay interval, once the panel has
+            // settled.
+            seq.Append(
                 _reconnectButtonTransform
                     .DOScale(1f, _buttonAppearDuration)
                     .SetEase(Ease.OutBack)

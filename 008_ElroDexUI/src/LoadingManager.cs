@@ -15,6 +15,8 @@ namespace ElroDex.UI
 
         public static LoadingManager instance;
         private bool loading;
+        // Counts the dots loops started, so only the newest one keeps running.
+        private int dotsLoops;
 
         void Awake()
         {
@@ -66,10 +68,12 @@ namespace ElroDex.UI
         async Awaitable AnimateDots()
         {
             int dots = 0;
+            // A hide and show within one wait starts a new loop, which takes over from this one.
+            int loop = ++dotsLoops;
 
             try
             {
-                while (loading)
+                while (loading && loop == dotsLoops)
                 {
                     // Cycles 1, 2, 3, 1..., giving "Loading.", "Loading..", "Loading...".
                     dots = (dots % 3) + 1;

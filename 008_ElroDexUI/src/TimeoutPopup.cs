@@ -35,6 +35,8 @@ namespace ElroDex.UI
 
             _retryButton.onClick.AddListener(() =>
             {
+                // Disabled so a second tap during the hide cannot retry twice.
+                _retryButton.interactable = false;
                 _retryButtonTransform.DOPunchScale(new Vector3(_punchScale, _punchScale, 0f), 0.25f, 8, 0.8f);
                 // OnRetry is invoked before hiding, so the callback runs while the popup object
                 // still exists. The object is destroyed 0.25s later.
@@ -67,8 +69,8 @@ namespace ElroDex.UI
 
             seq.AppendInterval(_buttonAppearDelay);
 
-            // Unlike the reconnect popup, Append here waits for the _buttonAppearDelay interval,
-            // so the button appears only after the panel settles.
+            // Append waits for the _buttonAppearDelay interval, so the button appears only after
+            // the panel settles.
             seq.Append(
                 _retryButtonTransform.DOScale(1f, _buttonAppearDuration)
                     .SetEase(Ease.OutBack)
