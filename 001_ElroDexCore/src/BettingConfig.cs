@@ -3,7 +3,7 @@ using ElroDex.Interfaces;
 
 namespace ElroDex.Core
 {
-    // Shared betting limits and chip values (ruleset §10). Optional on JalveLinBetManager and
+    // Shared betting limits and chip values. Optional on JalveLinBetManager and
     // FunRollerTableManager: when assigned its caps win over their inline fallbacks.
     //
     // Backing ScriptableObject: SO_BettingConfig.

@@ -43,7 +43,7 @@ namespace ElroDex.Dash
         // Optional config. When assigned it supplies the per-mode event/URL prefixes; when empty,
         // the inline defaults below are used (modes 0, 1 and 2).
         [Header("Config")]
-        [Tooltip("Optional backend routing config (ruleset §10). When assigned it supplies the event/URL prefixes per game mode; when empty, the inline defaults below are used and behaviour is unchanged.")]
+        [Tooltip("Optional backend routing config. When assigned it supplies the event/URL prefixes per game mode; when empty, the inline defaults below are used and behaviour is unchanged.")]
         [SerializeField] private GameModeConfig _gameModeConfig;
 
         public static DashManager instance;
@@ -367,7 +367,7 @@ namespace ElroDex.Dash
                 GS.instance.ClearLoginData();
                 // Removes the "token" PlayerPrefs key in addition to ClearLoginData, then saves so
                 // the removal persists.
-                PlayerPrefs.DeleteKey("token");
+                PlayerPrefs.DeleteKey(PrefsKeys.LegacyToken);
                 PlayerPrefs.Save();
                 _loginPage.SetActive(true);
                 Debug.Log("🟢 User account soft-deleted successfully.");
@@ -550,12 +550,12 @@ namespace ElroDex.Dash
             if (selectedGame == 2) // FunRoller
             {
                 Debug.Log("Playing FunRoller");
-                SceneManager.LoadSceneAsync("FunRoller");
+                SceneManager.LoadSceneAsync(SceneNames.FunRoller);
             }
             else
             {
                 Debug.Log(selectedGame == 1 ? "Playing LuckySpin1" : "Playing LuckySpin");
-                SceneManager.LoadSceneAsync("JalveLin");
+                SceneManager.LoadSceneAsync(SceneNames.JalveLin);
             }
         }
 

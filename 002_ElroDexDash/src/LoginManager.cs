@@ -81,11 +81,11 @@ namespace ElroDex.Dash
             // login while this page is active.
             InputManager.Instance.SubmitPressed += OnEnterClicked;
             // Each time the page is shown, earlier input and error text are wiped.
-            cleareFilds();
+            ClearFields();
             ClearErrors();
         }
 
-        void cleareFilds()
+        void ClearFields()
         {
             _accountInput.text = "";
             _passwordInput.text = "";
@@ -230,7 +230,7 @@ namespace ElroDex.Dash
                 if (www.result == UnityWebRequest.Result.Success)
                 {
                     // Response contains the access token; never log it raw.
-                    Debug.Log("âœ” LOGIN SUCCESS (response withheld: contains access token)");
+                    Debug.Log("✔ LOGIN SUCCESS (response withheld: contains access token)");
 
                     var result = JsonUtility.FromJson<LoginResult>(www.downloadHandler.text);
 
@@ -278,8 +278,8 @@ namespace ElroDex.Dash
                 else
                 {
 
-                    Debug.LogError("â\u009DŒ LOGIN FAILED â†’ " + www.error);
-                    Debug.LogError("SERVER RESPONSE â†’ " + www.downloadHandler.text);
+                    Debug.LogError("❌ LOGIN FAILED → " + www.error);
+                    Debug.LogError("SERVER RESPONSE → " + www.downloadHandler.text);
                     // When the session check handles the response, the overlay is hidden and no
                     // field error is shown.
                     if (GS.instance.CheckSessionExpired(www))

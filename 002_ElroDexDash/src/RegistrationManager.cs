@@ -96,11 +96,11 @@ namespace ElroDex.Dash
             // drops its subscription when it is hidden.
             InputManager.Instance.SubmitPressed += OnRegisterClicked;
             // Fields and errors are reset every time the page is shown.
-            cleareFilds();
+            ClearFields();
             ClearErrors();
         }
 
-        void cleareFilds()
+        void ClearFields()
         {
             _mobileInput.text = "";
             _emailInput.text = "";

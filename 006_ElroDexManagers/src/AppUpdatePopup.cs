@@ -107,7 +107,7 @@ namespace ElroDex.Managers
 
             if (_progressText != null)
             {
-                _progressText.text = Mathf.RoundToInt(progress * 100f) + "%";
+                _progressText.text = percentText;
             }
 
             // Reaching 100% hides the popup itself, so callers never close it.

@@ -54,14 +54,14 @@ namespace ElroDex.Splash
                     // the screen mid-fill returns here and the dashboard is never loaded.
                     await Awaitable.NextFrameAsync(destroyCancellationToken);
                 }
-                catch(OperationCanceledException ex)
+                catch(OperationCanceledException)
                 {
                     return;
                 }
             }
 
             // The "Dash" scene must be in the build settings for this load to succeed.
-            SceneManager.LoadSceneAsync("Dash");
+            SceneManager.LoadSceneAsync(SceneNames.Dash);
         }
     }
 }
