@@ -119,7 +119,7 @@ namespace ElroDex.FunRoller
                 return;
             }
 
-            SubmitBetCoroutine(betJson, isAutoSubmit);
+            SubmitBetAPI(betJson, isAutoSubmit);
         }
 
         public void RefreshProfile()
@@ -131,20 +131,20 @@ namespace ElroDex.FunRoller
         public void CallClaimWinnings()
         {
             string authToken = GS.instance.LoginData != null ? GS.instance.LoginData.token : string.Empty;
-            _ = ClaimWinningsCoroutine(authToken);
+            _ = ClaimWinningsAPI(authToken);
         }
 
         public void CallWinningBalanceAPI()
         {
             string authToken = GS.instance.LoginData != null ? GS.instance.LoginData.token : string.Empty;
-            _ = GetWinningBalanceCoroutine(authToken);
+            _ = GetWinningBalanceAPI(authToken);
         }
 
         // -----------------------------------------------------------------------
         // Bet submission
         // -----------------------------------------------------------------------
 
-        private async Awaitable SubmitBetCoroutine(string rawBetJson, bool isAutoSubmit)
+        private async Awaitable SubmitBetAPI(string rawBetJson, bool isAutoSubmit)
         {
             Debug.Log(
                 $"[FunRollerApiManager] SubmitBet start | autoSubmit={isAutoSubmit}");
@@ -286,7 +286,7 @@ namespace ElroDex.FunRoller
         // Claim winnings
         // -----------------------------------------------------------------------
 
-        private async Awaitable ClaimWinningsCoroutine(string token)
+        private async Awaitable ClaimWinningsAPI(string token)
         {
             if (!GS.instance.IsInternetAvailable())
             {
@@ -356,7 +356,7 @@ namespace ElroDex.FunRoller
         // Winning balance
         // -----------------------------------------------------------------------
 
-        private async Awaitable GetWinningBalanceCoroutine(string token)
+        private async Awaitable GetWinningBalanceAPI(string token)
         {
             if (!GS.instance.IsInternetAvailable())
             {

@@ -37,8 +37,7 @@ namespace ElroDex.FunRoller
         /// </summary>
         private async void Start()
         {
-            var baseUrl = GS.instance.URL;
-            var uri = new Uri(baseUrl);
+            var uri = new Uri(GS.instance.URL);
 
             // Starts on HTTP long-polling and upgrades to WebSocket when the server allows it.
             // Reconnection retries every 2000 ms for up to 9999 attempts.
@@ -387,23 +386,23 @@ namespace ElroDex.FunRoller
                     // lastTenWinners, or be the whole payload as a bare array. The top-level
                     // fields are only looked at when there is no "data" object.
                     JToken jtoken = response.GetValue<JToken>();
-                    string[] arr = null;
+                    string[] winners = null;
                     // If the payload has no currentPhase, "bidding" is used.
                     string phase = "bidding";
                     
                     if (jtoken != null)
                     {
                         var dataToken = (jtoken as JObject)?["data"];
-                        JToken nums = dataToken != null ? dataToken["lastTenWinners"] : (jtoken as JObject)?["lastTenWinners"];
-                        if (nums == null && jtoken.Type == JTokenType.Array)
+                        JToken winnersToken = dataToken != null ? dataToken["lastTenWinners"] : (jtoken as JObject)?["lastTenWinners"];
+                        if (winnersToken == null && jtoken.Type == JTokenType.Array)
                         {
-                            nums = jtoken;
+                            winnersToken = jtoken;
                         }
                         
-                        if (nums != null && nums.Type == JTokenType.Array)
+                        if (winnersToken != null && winnersToken.Type == JTokenType.Array)
                         {
                             List<string> result = new List<string>();
-                            foreach (var item in nums)
+                            foreach (var item in winnersToken)
                             {
                                 // Object entries use the same key order as playSpin. An object
                                 // with none of those keys is skipped, so the result can hold fewer
@@ -419,7 +418,7 @@ namespace ElroDex.FunRoller
                                     result.Add(item.ToString());
                                 }
                             }
-                            arr = result.ToArray();
+                            winners = result.ToArray();
                         }
                         var phaseToken = dataToken != null ? dataToken["currentPhase"] : (jtoken as JObject)?["currentPhase"];
                         if (phaseToken != null) phase = phaseToken.ToString();
@@ -474,7 +473,7 @@ namespace ElroDex.FunRoller
                             roundNumber = roundNumber,
                             phase = phase,
                             duration = duration,
-                            lastTenWinners = arr
+                            lastTenWinners = winners
                         };
 
                         debugTimerData = new RoTimerData
@@ -494,7 +493,7 @@ namespace ElroDex.FunRoller
                             {
                                 var payload = new RoLastTenWinnersData
                                 {
-                                    lastTenWinners = arr,
+                                    lastTenWinners = winners,
                                     currentPhase = phase,
                                     timeLeft = timeLeft,
                                     duration = duration,
@@ -509,9 +508,9 @@ namespace ElroDex.FunRoller
 
                     // A null array is logged as an error, but the main-thread update above has
                     // already been queued.
-                    if (arr != null)
+                    if (winners != null)
                     {
-                        Debug.Log($"[FunRollerSocketManager] EVENT <= {GetEventName("lastTenWinners")} | count={arr.Length}");
+                        Debug.Log($"[FunRollerSocketManager] EVENT <= {GetEventName("lastTenWinners")} | count={winners.Length}");
                     }
                     else
                     {

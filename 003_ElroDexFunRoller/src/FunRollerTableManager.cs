@@ -71,7 +71,7 @@ namespace ElroDex.FunRoller
         [SerializeField] private bool enableHoverPreview = true;
         [SerializeField] private bool useVisualSelection = true;
         [SerializeField] private float numberPairingWindowSeconds = 1.25f;
-        [Tooltip("Optional shared config asset (ruleset §10). When assigned it overrides the inline fallback above; when empty, behaviour is unchanged.")]
+        [Tooltip("Optional shared config asset. When assigned it overrides the inline fallback above; when empty, behaviour is unchanged.")]
         [SerializeField] private BettingConfig bettingConfig;
 
         [Header("JSON Export")]
@@ -138,10 +138,9 @@ namespace ElroDex.FunRoller
         {
             get
             {
-                IBettingConfig cfg = bettingConfig;
                 if (bettingConfig != null)
                 {
-                    return cfg.MaxBetPerSpot;
+                    return bettingConfig.MaxBetPerSpot;
                 }
                 return maxBetPerSpot;
             }
@@ -202,7 +201,7 @@ namespace ElroDex.FunRoller
             WireActionButtons();
             RefreshPreviousBetActionButtons();
 
-            int savedChipAmount = PlayerPrefs.GetInt("FunRoller_ChipAmount", currentChipAmount);
+            int savedChipAmount = PlayerPrefs.GetInt(PrefsKeys.FunRollerChipAmount, currentChipAmount);
             if (!chipViewsByAmount.ContainsKey(savedChipAmount))
             {
                 // A saved chip that no longer exists falls back to the smallest registered chip,
@@ -469,7 +468,7 @@ namespace ElroDex.FunRoller
         {
             ClearPreviousBetReviewForUserAction();
             currentChipAmount = amount;
-            PlayerPrefs.SetInt("FunRoller_ChipAmount", currentChipAmount);
+            PlayerPrefs.SetInt(PrefsKeys.FunRollerChipAmount, currentChipAmount);
 
             ClearPendingNumberSelection();
 
@@ -691,7 +690,7 @@ namespace ElroDex.FunRoller
                     {
                         if (NormalizeNumberLabel(coveredNumber) == normalizedWinner)
                         {
-                            Debug.Log($"[FunRollerManager] ✓ Bet covers winning number! BetType: {activeBet.definition.betType} | BetValue: {activeBet.definition.betValue} | Amount: {activeBet.amount}");
+                            Debug.Log($"[FunRollerTableManager] ✓ Bet covers winning number! BetType: {activeBet.definition.betType} | BetValue: {activeBet.definition.betValue} | Amount: {activeBet.amount}");
                             return true;
                         }
                     }
@@ -1273,14 +1272,12 @@ namespace ElroDex.FunRoller
             markerText.font = _totalBetText != null ? _totalBetText.font : TMP_Settings.defaultFontAsset;
             markerText.text = string.Empty;
 
-            BetMarkerView markerView = new BetMarkerView
+            return new BetMarkerView
             {
                 rectTransform = markerRect,
                 backgroundImage = markerImage,
                 amountText = markerText
             };
-
-            return markerView;
         }
 
         /// <summary>
@@ -1513,18 +1510,18 @@ namespace ElroDex.FunRoller
         {
             // While the previous-bet prompt or review is up, the repeat button replaces Bet Ok:
             // Bet Ok stays visible but cannot be pressed.
-            bool showUndo = _previousBetButton != null && (isPreviousBetPromptAvailable || isShowingPreviousBetReview);
+            bool showPreviousBetButton = _previousBetButton != null && (isPreviousBetPromptAvailable || isShowingPreviousBetReview);
 
             if (_betOkButton != null)
             {
                 _betOkButton.gameObject.SetActive(true);
-                _betOkButton.interactable = !showUndo && bettingInteractable;
+                _betOkButton.interactable = !showPreviousBetButton && bettingInteractable;
             }
 
             if (_previousBetButton != null)
             {
-                _previousBetButton.gameObject.SetActive(showUndo);
-                _previousBetButton.interactable = showUndo && HasPreviousRoundBets && bettingInteractable;
+                _previousBetButton.gameObject.SetActive(showPreviousBetButton);
+                _previousBetButton.interactable = showPreviousBetButton && HasPreviousRoundBets && bettingInteractable;
             }
         }
 
@@ -1550,8 +1547,8 @@ namespace ElroDex.FunRoller
                     view.image.color = view.defaultColor;
             }
 
-            string winningStraightNumberKey = GetLatestStraightNumberKey();
-            string winningOutsideBetKey = GetLatestOutsideBetKey();
+            string latestStraightNumberKey = GetLatestStraightNumberKey();
+            string latestOutsideBetKey = GetLatestOutsideBetKey();
 
             foreach (ActiveBet activeBet in GetDisplayBets())
             {
@@ -1565,8 +1562,8 @@ namespace ElroDex.FunRoller
                 // placement, so one lit cell marks the last choice. Other bets always light their
                 // origin if they have one.
                 bool shouldHighlightOrigin =
-                    (isStraightNumberBet && activeBet.definition.key == winningStraightNumberKey) ||
-                    (isExclusiveOutsideBet && activeBet.definition.key == winningOutsideBetKey) ||
+                    (isStraightNumberBet && activeBet.definition.key == latestStraightNumberKey) ||
+                    (isExclusiveOutsideBet && activeBet.definition.key == latestOutsideBetKey) ||
                     (!isStraightNumberBet && !isExclusiveOutsideBet && activeBet.definition.originView?.backgroundImage != null);
 
                 if (shouldHighlightOrigin)
@@ -1581,7 +1578,7 @@ namespace ElroDex.FunRoller
 
                 // Cells covered by an outside bet are lit only for the latest outside bet;
                 // straight bets light their own cell through the rule above.
-                if (!isStraightNumberBet && (!isExclusiveOutsideBet || activeBet.definition.key == winningOutsideBetKey))
+                if (!isStraightNumberBet && (!isExclusiveOutsideBet || activeBet.definition.key == latestOutsideBetKey))
                 {
                     foreach (string number in GetNumbersToHighlight(activeBet.definition))
                     {
@@ -2206,9 +2203,9 @@ namespace ElroDex.FunRoller
                 button.onClick.AddListener(() => onClick());
                 RegisterBettingButton(button);
 
-                Navigation n = button.navigation;
-                n.mode = Navigation.Mode.None;
-                button.navigation = n;
+                Navigation navigation = button.navigation;
+                navigation.mode = Navigation.Mode.None;
+                button.navigation = navigation;
             }
 
             foreach (Button childButton in target.GetComponentsInChildren<Button>(true))
@@ -2323,13 +2320,13 @@ namespace ElroDex.FunRoller
 
         private Rect BuildZeroVerticalSplitRect(float thickness)
         {
-            Rect zero0 = GetNumberRect("00");
-            Rect zeroSingle = GetNumberRect("0");
+            Rect doubleZeroRect = GetNumberRect("00");
+            Rect zeroRect = GetNumberRect("0");
 
-            float centerX = (zero0.center.x + zeroSingle.center.x) * 0.5f;
-            float centerY = (zero0.yMin + zeroSingle.yMax) * 0.5f;
+            float centerX = (doubleZeroRect.center.x + zeroRect.center.x) * 0.5f;
+            float centerY = (doubleZeroRect.yMin + zeroRect.yMax) * 0.5f;
 
-            return CreateCenteredRect(new Vector2(centerX, centerY), new Vector2(zero0.width * 0.58f, thickness));
+            return CreateCenteredRect(new Vector2(centerX, centerY), new Vector2(doubleZeroRect.width * 0.58f, thickness));
         }
 
         private Rect BuildZeroSideSplitRect(string zeroLabel, string standardLabel, float thickness)
@@ -2423,15 +2420,15 @@ namespace ElroDex.FunRoller
         /// </summary>
         private static Rect UnionRects(IEnumerable<Rect> rects)
         {
-            bool first = false;
+            bool hasFirst = false;
             Rect union = new Rect();
 
             foreach (Rect rect in rects)
             {
-                if (!first)
+                if (!hasFirst)
                 {
                     union = rect;
-                    first = true;
+                    hasFirst = true;
                     continue;
                 }
 

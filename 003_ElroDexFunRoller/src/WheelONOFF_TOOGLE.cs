@@ -15,10 +15,10 @@ namespace ElroDex.FunRoller
         /// </summary>
         [SerializeField]
         [FormerlySerializedAs("OFF")]
-        private GameObject _oFF;
+        private GameObject _offObject;
         [SerializeField]
         [FormerlySerializedAs("ON")]
-        private GameObject _oN;
+        private GameObject _onObject;
         [SerializeField]
         [FormerlySerializedAs("toggleButton")]
         private Button _toggleButton;
@@ -59,14 +59,14 @@ namespace ElroDex.FunRoller
         /// </summary>
         private void ApplyState()
         {
-            if (_oFF != null)
+            if (_offObject != null)
             {
-                _oFF.SetActive(!isONActive);
+                _offObject.SetActive(!isONActive);
             }
 
-            if (_oN != null)
+            if (_onObject != null)
             {
-                _oN.SetActive(isONActive);
+                _onObject.SetActive(isONActive);
             }
 
             if (_funRollerManager != null)
