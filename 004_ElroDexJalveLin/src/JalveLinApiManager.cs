@@ -93,7 +93,7 @@ namespace ElroDex.JalveLin
             // produce {"bids":[...]}.
             string json = JsonUtility.ToJson(wrapper);
 
-            Debug.Log("ðŸ“¤ Sending JSON â†’ " + json);
+            Debug.Log("📤 Sending JSON → " + json);
 
             byte[] jsonToSend = Encoding.UTF8.GetBytes(json);
             using UnityWebRequest req = new UnityWebRequest(url, "POST");
@@ -111,7 +111,7 @@ namespace ElroDex.JalveLin
 
             if (req.result == UnityWebRequest.Result.Success)
             {
-                Debug.Log("âœ” BID SUCCESS â†’ " + req.downloadHandler.text);
+                Debug.Log("✔ BID SUCCESS → " + req.downloadHandler.text);
                 string responseString = req.downloadHandler.text;
                 // Takes the raw text from after "message":" up to the next quote, without a JSON
                 // parser.
@@ -139,8 +139,8 @@ namespace ElroDex.JalveLin
             }
             else
             {
-                Debug.LogError("â\u009DŒ BID FAILED â†’ " + req.error);
-                Debug.LogError("SERVER RESPONSE â†’ " + req.downloadHandler.text);
+                Debug.LogError("❌ BID FAILED → " + req.error);
+                Debug.LogError("SERVER RESPONSE → " + req.downloadHandler.text);
 
                 // On an expired session only the overlay is hidden and bets are left as they are.
                 if (GS.instance.CheckSessionExpired(req))
@@ -168,7 +168,7 @@ namespace ElroDex.JalveLin
                             serverMessage = responseText.Substring(msgStart, msgEnd - msgStart);
                     }
 
-                    Debug.Log("âš\u00A0ï¸\u008F SERVER ERROR (400) â†’ " + serverMessage);
+                    Debug.Log("⚠️ SERVER ERROR (400) → " + serverMessage);
 
                     // Any message containing "coin" or "balance" counts as a shortage, not just
                     // one containing "insufficient".
@@ -218,7 +218,7 @@ namespace ElroDex.JalveLin
             // again here.
             if (string.IsNullOrEmpty(token))
             {
-                Debug.LogError("â\u009DŒ No token found!");
+                Debug.LogError("❌ No token found!");
                 JalveLinUIManager.instance.SetClaimInProgress(false);
                 JalveLinUIManager.instance.ShowLoading(false);
                 return;
@@ -235,7 +235,7 @@ namespace ElroDex.JalveLin
 
             if (req.result == UnityWebRequest.Result.Success)
             {
-                Debug.Log("âœ” CLAIM SUCCESS â†’ " + req.downloadHandler.text);
+                Debug.Log("✔ CLAIM SUCCESS → " + req.downloadHandler.text);
                 JalveLinUIManager.instance.SetClaimInProgress(false);
                 // The profile and winning-balance requests run at the same time, and whichever
                 // finishes first hides the overlay.
@@ -244,8 +244,8 @@ namespace ElroDex.JalveLin
             }
             else
             {
-                Debug.LogError("â\u009DŒ CLAIM FAILED â†’ " + req.error);
-                Debug.LogError("SERVER RESPONSE â†’ " + req.downloadHandler.text);
+                Debug.LogError("❌ CLAIM FAILED → " + req.error);
+                Debug.LogError("SERVER RESPONSE → " + req.downloadHandler.text);
                 JalveLinUIManager.instance.SetClaimInProgress(false);
                 if (GS.instance.CheckSessionExpired(req))
                 {
@@ -287,14 +287,14 @@ namespace ElroDex.JalveLin
 
             if (req.result == UnityWebRequest.Result.Success)
             {
-                Debug.Log("âœ” PROFILE SUCCESS â†’ " + req.downloadHandler.text);
+                Debug.Log("✔ PROFILE SUCCESS → " + req.downloadHandler.text);
                 ProfileResponse rep = JsonUtility.FromJson<ProfileResponse>(req.downloadHandler.text);
                 JalveLinUIManager.instance.UpdateTotalCoins(rep.data.user.coins);
             }
             else
             {
-                Debug.LogError("â\u009DŒ PROFILE FAILED â†’ " + req.error);
-                Debug.LogError("SERVER RESPONSE â†’ " + req.downloadHandler.text);
+                Debug.LogError("❌ PROFILE FAILED → " + req.error);
+                Debug.LogError("SERVER RESPONSE → " + req.downloadHandler.text);
                 if (GS.instance.CheckSessionExpired(req))
                 {
                     return;
@@ -334,14 +334,14 @@ namespace ElroDex.JalveLin
 
             if (req.result == UnityWebRequest.Result.Success)
             {
-                Debug.Log("âœ” WINNING BALANCE SUCCESS â†’ " + req.downloadHandler.text);
+                Debug.Log("✔ WINNING BALANCE SUCCESS → " + req.downloadHandler.text);
                 WinningBalanceResponse rep = JsonUtility.FromJson<WinningBalanceResponse>(req.downloadHandler.text);
                 JalveLinUIManager.instance.UpdateWinningCoins(rep.data.pendingWinningCoins);
             }
             else
             {
-                Debug.LogError("â\u009DŒ WINNING BALANCE FAILED â†’ " + req.error);
-                Debug.LogError("SERVER RESPONSE â†’ " + req.downloadHandler.text);
+                Debug.LogError("❌ WINNING BALANCE FAILED → " + req.error);
+                Debug.LogError("SERVER RESPONSE → " + req.downloadHandler.text);
                 if (GS.instance.CheckSessionExpired(req))
                 {
                     JalveLinUIManager.instance.ShowLoading(false);

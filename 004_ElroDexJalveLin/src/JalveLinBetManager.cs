@@ -14,7 +14,6 @@ namespace ElroDex.JalveLin
         [SerializeField, Serialization.FormerlySerializedAs("isCanBet")] private bool _isCanBet = false;
         [SerializeField, Serialization.FormerlySerializedAs("currentBetAmount")] private int _currentBetAmount = 0;
 
-        // START: DOMAIN RELOAD STATIC RESET
         [UnityEngine.RuntimeInitializeOnLoadMethod(UnityEngine.RuntimeInitializeLoadType.SubsystemRegistration)]
         static void ResetStaticsForDomainReload()
         {
@@ -22,7 +21,6 @@ namespace ElroDex.JalveLin
             // destroyed instance from the last session is not reused.
             instance = null;
         }
-        // END: DOMAIN RELOAD STATIC RESET
 
         [SerializeField, Serialization.FormerlySerializedAs("betAmounts")] int[] _betAmounts = { 1, 10, 50, 100, 500, 1000, 5000 };
 
@@ -32,9 +30,9 @@ namespace ElroDex.JalveLin
         [Tooltip("Fallback cap, used only when no Betting Config asset is assigned below.")]
         [SerializeField, Serialization.FormerlySerializedAs("maxBetPerNumber")] private int _maxBetPerNumber = 5000;
 
-        // Shared config (ruleset §10). Leave this empty and the inline _maxBetPerNumber
+        // Shared config. Leave this empty and the inline _maxBetPerNumber
         // above is used; assign a BettingConfig asset to make its value the source of truth.
-        [Tooltip("Optional shared config asset (ruleset §10). When assigned it overrides the inline fallback above; when empty, behaviour is unchanged.")]
+        [Tooltip("Optional shared config asset. When assigned it overrides the inline fallback above; when empty, behaviour is unchanged.")]
         [SerializeField] private BettingConfig bettingConfig;
 
         [Header("Bet Buttons (1, 10, 50...)")]
@@ -61,7 +59,7 @@ namespace ElroDex.JalveLin
         public static JalveLinBetManager instance;
         public bool IsCanBet { get => _isCanBet; set => _isCanBet = value; }
 
-        // Single resolution point for the per-number cap (ruleset §10). The config asset,
+        // Single resolution point for the per-number cap. The config asset,
         // when present, is authoritative; otherwise the inline serialized fallback is used.
         public int MaxBetPerNumber => bettingConfig != null ? bettingConfig.MaxBetPerNumber : _maxBetPerNumber;
         public List<BetData> BetData => _betData;
@@ -135,7 +133,7 @@ namespace ElroDex.JalveLin
             int.TryParse(_betAmountText[i].text, out existingAmount);
             int newTotalForNum = existingAmount + _currentBetAmount;
 
-            // Per-number cap, from the pure rule (ruleset §3)
+            // Per-number cap, from the pure rule
             if (!BetCapRule.CanPlace(existingAmount, _currentBetAmount, MaxBetPerNumber))
             {
                 EasyUI.Toast.Toast.Show($"Maximum bet on one number is {MaxBetPerNumber}.", 1.5f);
@@ -155,8 +153,7 @@ namespace ElroDex.JalveLin
             }
             else
             {
-                BetData betDataObj = new BetData { bidNumber = i, amount = newTotalForNum };
-                _betData.Add(betDataObj);
+                _betData.Add(new BetData { bidNumber = i, amount = newTotalForNum });
                 Debug.Log($"Added new BetData for index: {i}");
             }
 
@@ -328,7 +325,7 @@ namespace ElroDex.JalveLin
                 {
                     if (entry == null) continue;
 
-                    // JALVELIN ONLY (ruleset §12): only NUMBER wagers apply to this board.
+                    // JALVELIN ONLY: only NUMBER wagers apply to this board.
                     if (!entry.IsNumberBet())
                     {
                         Debug.LogWarning($"[JalveLinBetManager] Ignoring unsupported previous bet type '{entry.betType}'.");
@@ -416,7 +413,7 @@ namespace ElroDex.JalveLin
             {
                 ui.RefreshDisplayedCoins();
                 ui.BetOkButton.gameObject.SetActive(true);
-                // Fill != placed (ruleset: "call is required").
+                // Fill != placed: Bet OK must still be pressed.
                 ui.BetOkButton.interactable = true;
             }
 
@@ -436,14 +433,14 @@ namespace ElroDex.JalveLin
             {
                 return;
             }
-            if (digit < 0 || digit > 9)
+            if (digit < WheelNumberMap.Min || digit > WheelNumberMap.Max)
             {
                 return;
             }
             // Key digits are wheel numbers and are mapped to UI slots, so key N does not
             // necessarily select button N.
             int uiIndex = WheelNumberMap.ToUiIndex(digit);
-            if (uiIndex == -1)
+            if (uiIndex == WheelNumberMap.Invalid)
             {
                 return;
             }
@@ -455,7 +452,7 @@ namespace ElroDex.JalveLin
             // A saved chip that is no longer among _betAmounts falls back to the first chip. This
             // call reads _betAmounts[0] before the length check below, so the array must not be
             // empty.
-            _currentBetAmount = PlayerPrefs.GetInt("CurrentBetAmount", _betAmounts[0]);
+            _currentBetAmount = PlayerPrefs.GetInt(PrefsKeys.JalveLinChipAmount, _betAmounts[0]);
 
             bool found = false;
             for (int i = 0; i < _betAmounts.Length; i++)
@@ -494,7 +491,7 @@ namespace ElroDex.JalveLin
             if (SoundManager.instance != null) SoundManager.instance.PlayClick();
 
             _currentBetAmount = _betAmounts[index];
-            PlayerPrefs.SetInt("CurrentBetAmount", _currentBetAmount);
+            PlayerPrefs.SetInt(PrefsKeys.JalveLinChipAmount, _currentBetAmount);
 
             UpdateBetUI();
         }

@@ -279,12 +279,12 @@ namespace ElroDex.JalveLin
         {
             // Shell_TrayWnd is the primary taskbar and Shell_SecondaryTrayWnd a taskbar on another
             // monitor; each is changed only when found.
-            System.IntPtr hWnd = FindWindow("Shell_TrayWnd", null);
-            if (hWnd != System.IntPtr.Zero)
-                ShowWindow(hWnd, hide ? SW_HIDE : SW_SHOW);
-            System.IntPtr hWnd2 = FindWindow("Shell_SecondaryTrayWnd", null);
-            if (hWnd2 != System.IntPtr.Zero)
-                ShowWindow(hWnd2, hide ? SW_HIDE : SW_SHOW);
+            System.IntPtr primaryTaskbar = FindWindow("Shell_TrayWnd", null);
+            if (primaryTaskbar != System.IntPtr.Zero)
+                ShowWindow(primaryTaskbar, hide ? SW_HIDE : SW_SHOW);
+            System.IntPtr secondaryTaskbar = FindWindow("Shell_SecondaryTrayWnd", null);
+            if (secondaryTaskbar != System.IntPtr.Zero)
+                ShowWindow(secondaryTaskbar, hide ? SW_HIDE : SW_SHOW);
         }
 
         /// <summary>

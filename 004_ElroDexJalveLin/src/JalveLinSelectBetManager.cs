@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using ElroDex.Core;
 using ElroDex.Managers;
 using UnityEngine;
 using UnityEngine.Serialization;
@@ -40,7 +41,7 @@ namespace ElroDex.JalveLin
             }
             // A saved value of 1 by default may not appear in _betAmount; the step methods cope
             // with that.
-            betValue = PlayerPrefs.GetInt("CurrentBetAmount", 1);
+            betValue = PlayerPrefs.GetInt(PrefsKeys.JalveLinChipAmount, 1);
 
             UpdateBetLabel();
         }
@@ -50,17 +51,17 @@ namespace ElroDex.JalveLin
             _errorText.text = "";
         }
 
-        public void selectButton(int _index)
+        public void selectButton(int index)
         {
-            Debug.Log("Selected Button Index: " + _index);
-            betValue = _betAmount[_index];
+            Debug.Log("Selected Button Index: " + index);
+            betValue = _betAmount[index];
 
             UpdateBetLabel();
             for (int i = 0; i < _betButtons.Count; i++)
             {
                 _betButtons[i].GetComponent<Image>().sprite = _yellowBtn;
             }
-            _betButtons[_index].GetComponent<Image>().sprite = _greenBtn;
+            _betButtons[index].GetComponent<Image>().sprite = _greenBtn;
         }
 
         /// <summary>
@@ -155,7 +156,7 @@ namespace ElroDex.JalveLin
         /// </summary>
         internal void UpdateBetLabel()
         {
-            PlayerPrefs.SetInt("CurrentBetAmount", betValue);
+            PlayerPrefs.SetInt(PrefsKeys.JalveLinChipAmount, betValue);
             _betLabel.text = betValue.ToString();
         }
     }

@@ -36,10 +36,10 @@ namespace ElroDex.JalveLin
             }
         }
 
-        public void selectButton(int _index)
+        public void selectButton(int index)
         {
             SoundManager.instance.PlayClick();
-            _selectBetManager.selectButton(_index);
+            _selectBetManager.selectButton(index);
         }
     }
 }

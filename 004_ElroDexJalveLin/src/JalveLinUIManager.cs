@@ -249,7 +249,7 @@ namespace ElroDex.JalveLin
                     if (foundNonZero || winners[i] != 0)
                     {
                         foundNonZero = true;
-                        if (winners[i] >= 0 && winners[i] <= 9)
+                        if (winners[i] >= WheelNumberMap.Min && winners[i] <= WheelNumberMap.Max)
                         {
                             displayWinners.Add(winners[i]);
                         }

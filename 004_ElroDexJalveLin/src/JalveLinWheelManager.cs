@@ -162,7 +162,7 @@ namespace ElroDex.JalveLin
                 // each result drives at most one spin.
                 _wheelResultVal = -1;
 
-                if (winningIndex < 0 || winningIndex > 9)
+                if (winningIndex < WheelNumberMap.Min || winningIndex > WheelNumberMap.Max)
                 {
                     Debug.LogError("Index must be 0-9!");
                     return;
@@ -442,10 +442,10 @@ namespace ElroDex.JalveLin
             if (sphereTransform != null)
                 SetSphereY(sphereTransform, 0f);
 
-            int   totalResetFrames  = 30;
+            int   baseFlipCount     = 30;
             // Base flip time is duration/30, e.g. 4 s gives about 0.133 s; the interval eases from
             // 0.3x to 3x that, about 0.04 s to 0.4 s.
-            float resetObjectSpeed  = _centerImageSpinDuration / totalResetFrames;
+            float baseFlipTime      = _centerImageSpinDuration / baseFlipCount;
             float spriteDisplayElapsed = 0f;
             bool  hasSwitchedSprite    = false;
 
@@ -457,8 +457,8 @@ namespace ElroDex.JalveLin
                 float timeProgress = elapsedTime / _centerImageSpinDuration;
 
                 float currentIntervalTime = Mathf.Lerp(
-                    resetObjectSpeed * 0.3f,
-                    resetObjectSpeed * 3.0f,
+                    baseFlipTime * 0.3f,
+                    baseFlipTime * 3.0f,
                     Mathf.Pow(timeProgress, 2f)
                 );
 
